@@ -12,8 +12,6 @@ using BrateRex.Qx.Module.Common.Service;
 using BrateRex.Qx.IsoCert.Domain;
 using System.Text;
 using System.Data;
-using BrateRex.Qx.Outage.Service;
-using BrateRex.Qx.Outage.Domain;
 using System.Data.SqlClient;
 using System.Collections;
 using BrateRex.Qx.Permit.Serivce;

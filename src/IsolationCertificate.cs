@@ -11,7 +11,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Data;
 using Telerik.Web.UI;
 using BrateRex.Qx.Extensions;
-using Telerik.Web.UI.GridExcelBuilder;
 using BrateRex.Qx.IsoCert.Service;
 using BrateRex.Qx.IsoCert.Domain;
 using BrateRex.Qx.Module.Common.Service;
@@ -24,8 +23,6 @@ using BrateRex.Qx.Safety.WorkFlow.Domain;
 using BrateRex.Qx.Safety.WorkFlow.Service;
 using BrateRex.Qx.ORM.OpenAccess;
 using BrateRex.Qx.GroundWire.HelperInfo;
-using BrateRex.Qx.Outage.Domain;
-using BrateRex.Qx.Outage.Service;
 using BrateRex.Qx.OperTicket.Service;
 using BrateRex.Qx.OperTicket.Domain;
 using System.Text;
@@ -507,6 +504,11 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             /// 指令类型
             /// </summary>
             public string IC_IS_DE
+            {
+                get;
+                set;
+            }
+            public int? IC_IS_OR
             {
                 get;
                 set;

@@ -11,13 +11,10 @@ using BrateRex.Qx.IsoCert.Domain;
 using BrateRex.Qx.OperTicket.Service;
 using BrateRex.Qx.OperTicket.Domain;
 using BrateRex.Qx.ORM.OpenAccess;
-using BrateRex.Qx.Outage.Service;
-using BrateRex.Qx.Outage.Domain;
 using BrateRex.Qx.Permit.Domain;
 using BrateRex.Qx.Permit.Serivce;
 using Telerik.Web.UI;
 using BrateRex.Qx.Extensions;
-using BrateRex.Qx.IsoCert.HelperInfo.RptThread;
 using BrateRex.Qx.Together;
 
 namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate 

@@ -7,7 +7,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using Telerik.Web.UI.SpreadSheetServices;
 using BrateRex.Qx.Module.Common.Service;
 using BrateRex.Qx.Module.Common.Domain;
 using BrateRex.Qx.Extensions;
@@ -19,8 +18,6 @@ using BrateRex.Qx.IsoCert.Service;
 using BrateRex.Qx.IsoCert.Domain;
 using BrateRex.Qx.OperTicket.Service;
 using BrateRex.Qx.Together;
-using BrateRex.Qx.Outage.Service;
-using BrateRex.Qx.Outage.Domain;
 using BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate;
 using BrateRex.Qx.GroundWire.HelperInfo;
 

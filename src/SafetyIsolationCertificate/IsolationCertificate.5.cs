@@ -15,12 +15,9 @@ using BrateRex.Qx.Safety.WorkFlow.Service;
 using BrateRex.Qx.Safety.WorkFlow.Domain;
 using BrateRex.Qx.JSA.Service;
 using BrateRex.Qx.JSA.Domain;
-using BrateRex.Qx.Outage.Domain;
-using BrateRex.Qx.Outage.Service;
 using BrateRex.Qx.Module.Common.Domain;
 using BrateRex.Qx.Module.Common.Service;
 using BrateRex.Qx.Security.Domain;
-using BrateRex.Qx.Security.Service;
 using System.Data.Common;
 
 namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate

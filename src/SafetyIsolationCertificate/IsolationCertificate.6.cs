@@ -18,7 +18,7 @@ using BrateRex.Qx.Together;
 
 namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
 {
-    public class IsolationCertificate:Page
+    public partial class IsolationCertificate:Page
     {
         /// <summary>
         /// 添加措施变更记录

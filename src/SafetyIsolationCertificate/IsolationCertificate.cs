@@ -19,8 +19,6 @@ using BrateRex.Qx.JSA.Service;
 using BrateRex.Qx.Module.Common.Domain;
 using BrateRex.Qx.Module.Common.Service;
 using BrateRex.Qx.OperTicket.HelperInfo;
-using BrateRex.Qx.Outage.Domain;
-using BrateRex.Qx.Outage.Service;
 using BrateRex.Qx.Permit.Domain;
 using BrateRex.Qx.Permit.Serivce;
 using BrateRex.Qx.Safety.WorkFlow.Domain;
@@ -30,7 +28,7 @@ using BrateRex.Qx.Together;
 
 namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
 {
-    public class IsolationCertificate : System.Web.UI.Page
+    public partial class IsolationCertificate : System.Web.UI.Page
     {
         protected string strDbCon = "";
         protected DatePick dtPicker = new DatePick();
@@ -332,22 +330,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
 
             return result;
-        }
-
-        /// <summary>
-        /// Carries one point per row for the batch overload below.
-        /// </summary>
-        public class ICListTemp
-        {
-            //醫令檢點項目表
-            public string IC_IS_IC_NO { get; set; }
-            public string IC_IS_PO_NO { get; set; }
-            public string IC_IS_DE { get; set; }
-            public string IC_IS_PO_QF { get; set; }
-            public int? IC_IS_OR { get; set; }
-            public string IC_IS_SC { get; set; }
-            public string SY_IB { get; set; }
-
         }
 
         /// <summary>

@@ -1,0 +1,6 @@
+namespace BrateRex.Qx.IsForceTicket.Service
+{
+    public class SA_IC_IP_Service
+    {
+    }
+}

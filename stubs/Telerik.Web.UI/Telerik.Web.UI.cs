@@ -1,0 +1,48 @@
+// Stand-in for the commercial Telerik RadGrid and RadComboBox (Telerik.Web.UI): only the members
+// that this library calls. The grid holds its data source and paging state and hands them to its
+// caller; it renders nothing.
+using System.Collections.Generic;
+using System.Web.UI;
+
+namespace Telerik.Web.UI
+{
+    public class RadGrid : Control
+    {
+        private readonly List<GridDataItem> items = new List<GridDataItem>();
+
+        public object DataSource { get; set; }
+        public int CurrentPageIndex { get; set; }
+        public int PageSize { get; set; } = 10;
+        public bool AllowCustomPaging { get; set; }
+        public int VirtualItemCount { get; set; }
+        /// <summary>The sort expression the page set on the grid, or null when it has none.</summary>
+        public string SortString { get; set; }
+        public IList<GridDataItem> Items { get { return items; } }
+
+        public string GetSortString()
+        {
+            return SortString;
+        }
+    }
+
+    public class GridDataItem : Control
+    {
+        private readonly IDictionary<string, object> dataKeyValues;
+
+        public GridDataItem(IDictionary<string, object> dataKeyValues)
+        {
+            this.dataKeyValues = dataKeyValues;
+        }
+
+        /// <summary>Throws KeyNotFoundException for a name that is not one of the grid's data keys.</summary>
+        public object GetDataKeyValue(string keyName)
+        {
+            return dataKeyValues[keyName];
+        }
+    }
+
+    public class RadComboBox : Control
+    {
+        public string SelectedValue { get; set; }
+    }
+}
