@@ -36,4 +36,14 @@ namespace BrateRex.Qx.OperTicket.Domain
         public string HA_EQ_ID { get; set; }
         public string COMPANY_ID { get; set; }
     }
+
+    public class OP_EQ_ST_RD
+    {
+        public string ST_RD_EN { get; set; }
+        public string EQ_MA_NO_P { get; set; }
+        public DateTime? ST_RD_DT { get; set; }
+        public int? ST_RD_NEW { get; set; }
+        public int? ST_RD_OLD { get; set; }
+        public string COMPANY_ID { get; set; }
+    }
 }
