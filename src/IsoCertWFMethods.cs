@@ -873,8 +873,10 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             string strCompanyID = string.Empty;
             strIcCo = businessId;
             strID = Account;
-            // strCompanyID is still empty here, so the company filter only matches permits whose
-            // COMPANY_ID equals "".
+            // The permits are filtered by the certificate's company, or the signed-in company
+            // when the certificate is not found.
+            SA_SA_IC _SA_SA_IC_One = _SA_SA_IC_Service.GetOne(a => a.SA_IC_NO_P == strIcCo);
+            strCompanyID = _SA_SA_IC_One == null ? Extensions.LoginInfo.CompanyCode : _SA_SA_IC_One.COMPANY_ID;
             var s_wo_sd_list = _SA_WO_SD_Service.GetList(a => a.WO_SD_IC == strIcCo && a.DELETEFLAG == 0 && a.COMPANY_ID == strCompanyID);
             if (s_wo_sd_list.FirstOrDefault() != null)
             {
@@ -912,8 +914,9 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             string strCompanyID = string.Empty;
             strIcCo = businessId;
             strID = Account;
-            // strCompanyID is empty here, the same as in the _DL variant, so the filter compares
-            // against "".
+            // The company is found the same way as in the _DL variant.
+            SA_SA_IC _SA_SA_IC_One = _SA_SA_IC_Service.GetOne(a => a.SA_IC_NO_P == strIcCo);
+            strCompanyID = _SA_SA_IC_One == null ? Extensions.LoginInfo.CompanyCode : _SA_SA_IC_One.COMPANY_ID;
             var s_wo_sd_list = _SA_WO_SD_Service.GetList(a => a.WO_SD_IC == strIcCo && a.DELETEFLAG == 0 && a.COMPANY_ID == strCompanyID);
             if (s_wo_sd_list.FirstOrDefault() != null)
             {

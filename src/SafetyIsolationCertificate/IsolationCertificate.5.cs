@@ -326,7 +326,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 int count = 0;
 
                 string strSql = String.Format(@" SELECT count(1) FROM LK_IC_IS L 
-                     WHERE L.IC_IS_IC_NO !='{0}' AND L.IC_IS_PO_NO='{1}' AND L.IC_IS_LK=-1 AND  
+                     WHERE L.IC_IS_IC_NO !='{0}' AND L.IC_IS_PO_NO='{1}' AND L.IC_IS_LK=-1
                      AND L.IC_IS_IC_NO IN 
                      (SELECT S.SA_IC_NO_P FROM SA_SA_IC S WHERE S.COMPANY_ID='{2}')", EscapeSqlValue(strIC), EscapeSqlValue(strISO), EscapeSqlValue(strCompanyID));
                 // If any other object on this certificate is still assigned (IC_IS_LK = -1), the

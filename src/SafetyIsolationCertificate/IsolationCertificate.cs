@@ -225,6 +225,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         result = false;
                         return result;
                     }
+                    result = true;
                 }
             }
             catch (Exception) { result = false; }
