@@ -16,7 +16,7 @@ namespace BrateRex.Qx.Together
     {
         public static bool FromMaximoView
         {
-            get { return ConfigurationManager.AppSettings["FromMaximoView"] == "true"; }
+            get { return string.Equals(ConfigurationManager.AppSettings["FromMaximoView"], "true", StringComparison.OrdinalIgnoreCase); }
         }
 
         public static string SiteName
