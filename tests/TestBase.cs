@@ -7,6 +7,10 @@ using BrateRex.Qx.IsoCert.Domain;
 using BrateRex.Qx.IsoCert.Service;
 using BrateRex.Qx.Module.Common.Domain;
 using BrateRex.Qx.Module.Common.Service;
+using Xunit;
+
+// The signed-in user (LoginInfo) is one per process, as in the web host's request: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BrateRex.Qx.IsoCert.Tests
 {
