@@ -79,14 +79,14 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
     (select EQ_MA_DE from CM_EQ_MA eq where eq.EQ_MA_NO_P=SA_SA_IC.SA_IC_EQ and eq.COMPANY_ID=SA_SA_IC.COMPANY_ID AND ROWNUM=1) EQ_MA_DE,
     (select lu_desc from LU_SA_CT ty where ty.lu_code=sa_sa_ic.sa_ic_ty and ty.companyid=sa_sa_ic.company_id AND ROWNUM=1) SA_IC_TY_C
       from SA_SA_IC 
-    {0}  --join表 
+    {0}  -- join表 
     {1}) where Order_Num between {2} and {3}";
             sqlstr = StringExtensions.FormatWith(sqlstr, Sql_LeftJoin, Sql_GetGridWhere, 开始数, 结束数);
             IList<LS_INFO> DataList = _SA_SA_IC_Service.GetListBySQL<LS_INFO>(sqlstr);
 
 
             string sqlstr_Count = @"select count(1) from SA_SA_IC 
-    {0} --join表 
+    {0} -- join表 
     {1} ";
             sqlstr_Count = StringExtensions.FormatWith(sqlstr_Count, Sql_LeftJoin, Sql_GetGridWhere);
             var count = _SA_SA_IC_Service.GetCountBySQL<Object>(sqlstr_Count.ToString());
@@ -146,12 +146,12 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         /// </summary>
         private string GetLeftJoin()
         {
-            return @" left join LU_GN_ST on SA_SA_IC.SA_IC_ST = LU_GN_ST.GN_ST_ST_P --状态编号
-        and LU_GN_ST.GN_ST_FL = SA_SA_IC.IC_WF_VE --版本号
-        and LU_GN_ST.SYS_ID = SA_SA_IC.COMPANY_ID --公司
+            return @" left join LU_GN_ST on SA_SA_IC.SA_IC_ST = LU_GN_ST.GN_ST_ST_P -- 状态编号
+        and LU_GN_ST.GN_ST_FL = SA_SA_IC.IC_WF_VE -- 版本号
+        and LU_GN_ST.SYS_ID = SA_SA_IC.COMPANY_ID -- 公司
         and LU_GN_ST.GN_ST_EN='PE_IsoCert'
-    left join LU_SA_CT on LU_SA_CT.LU_CODE = SA_SA_IC.SA_IC_TY and  LU_SA_CT.COMPANYID = SA_SA_IC.COMPANY_ID  --隔离票类型
-    left join SA_LK_BO on SA_LK_BO.LK_BO_NO_P = SA_SA_IC.SA_IC_KS and SA_LK_BO.COMPANY_ID = SA_SA_IC.COMPANY_ID --锁匙箱名称";
+    left join LU_SA_CT on LU_SA_CT.LU_CODE = SA_SA_IC.SA_IC_TY and  LU_SA_CT.COMPANYID = SA_SA_IC.COMPANY_ID  -- 隔离票类型
+    left join SA_LK_BO on SA_LK_BO.LK_BO_NO_P = SA_SA_IC.SA_IC_KS and SA_LK_BO.COMPANY_ID = SA_SA_IC.COMPANY_ID -- 锁匙箱名称";
         }
 
 

@@ -25,7 +25,8 @@ namespace Telerik.Web.UI
         }
     }
 
-    public class GridDataItem : Control
+    /// <summary>A row of the grid; like the grid's own rows it is a naming container, so FindControl finds the controls in its cells.</summary>
+    public class GridDataItem : Control, INamingContainer
     {
         private readonly IDictionary<string, object> dataKeyValues;
 
