@@ -26,11 +26,6 @@ namespace BrateRex.Qx.IsoCert.Tests
             return new RadGrid { PageSize = 2, CurrentPageIndex = 1 };
         }
 
-        private static void Sql(string strSql)
-        {
-            Assert.Equal("", DBHelper.UpdataToDatabase(strSql));
-        }
-
         private static int Count(object src)
         {
             Assert.NotNull(src);
@@ -79,13 +74,13 @@ namespace BrateRex.Qx.IsoCert.Tests
         private string Basic()
         {
             State("PE_IsoCert", 1, "编制");
-            Sql($"INSERT INTO LU_SA_CT (LU_CODE,LU_DESC,COMPANYID) VALUES ('{No("CT")}','电气票','{Co}')");
+            Sql("INSERT INTO LU_SA_CT (LU_CODE,LU_DESC,COMPANYID) VALUES (@p0,@p1,@p2)", No("CT"), "电气票", Co);
             Eq(No("E"));
             Po(No("P"));
             Cert(No("A"), 1, No("CT"), No("E"));
             Measure(No("A"), No("P"), 1);
             new SA_WO_SD_Service().Add(new SA_WO_SD { WO_SD_NO_P = No("W"), COMPANY_ID = Co, WO_SD_IC = No("A"), DELETEFLAG = 0 });
-            Sql($"UPDATE SA_WO_SD SET WO_SD_AR_LO='{No("AR")}' WHERE WO_SD_NO_P='{No("W")}'");
+            Sql("UPDATE SA_WO_SD SET WO_SD_AR_LO=@p0 WHERE WO_SD_NO_P=@p1", No("AR"), No("W"));
             return No("A");
         }
 
@@ -93,7 +88,7 @@ namespace BrateRex.Qx.IsoCert.Tests
         public void CertificateLists_FindCertificateByNumberPointEquipmentAndArea()
         {
             string a = Basic(), p = No("P");
-            Sql($"INSERT INTO C_USER (US_CODE,US_NAME) VALUES ('{User}','张三')");
+            Sql("INSERT INTO C_USER (US_CODE,US_NAME) VALUES (@p0,@p1)", User, "张三");
             new SA_HI_IC_Service().Add(new SA_HI_IC { HI_IC_NO_P = No("H"), COMPANY_ID = Co, HI_IC_ST = 1, IC_WF_VE = "V1", DELETEFLAG = 0 });
 
             var g = Grid(); h.BindIsoMain(g, No("CT"), ""); Assert.Equal("电气票", One(g, "LU_DESC"));
@@ -113,7 +108,7 @@ namespace BrateRex.Qx.IsoCert.Tests
         public void BindICGridData_ReturnsRequestedPageAndTotal()
         {
             State("PE_IsoCert", 1, "编制");
-            Sql($"INSERT INTO LU_SA_CT (LU_CODE,LU_DESC,COMPANYID) VALUES ('{No("CT")}','电气票','{Co}')");
+            Sql("INSERT INTO LU_SA_CT (LU_CODE,LU_DESC,COMPANYID) VALUES (@p0,@p1,@p2)", No("CT"), "电气票", Co);
             for (int i = 1; i <= 3; i++) Cert(No("A" + i), 1, No("CT"), null, null, i);
 
             var g = Grid();
@@ -138,16 +133,16 @@ namespace BrateRex.Qx.IsoCert.Tests
             string e = No("E"), a = No("A"), p1 = No("P1"), p2 = No("P2"), p3 = No("P3");
             Eq(e); Eq(No("E3"));
             Po(p1, No("T"), No("M"), e, "d1"); Po(p2, No("T"), No("M"), e, "d2"); Po(p3, No("T"), No("M"), No("E3"), "d3");
-            Sql($"UPDATE SA_IS_PO SET IS_SUPPLEMENTARY=0 WHERE COMPANY_ID='{Co}'");
+            Sql("UPDATE SA_IS_PO SET IS_SUPPLEMENTARY=0 WHERE COMPANY_ID=@p0", Co);
             Cert(a);
             var lk = Measure(a, p1, 1, No("M"));
             lk.PE_TL_NO = No("TL"); lk.IC_IS_PO_QF = No("QF");
             new LK_IC_IS_Service(Co).Update(lk);
             Measure(a, p2, 2, No("M"));
-            Sql($"UPDATE LK_IC_IS SET IC_IS_IS_ST=1 WHERE IC_IS_IC_NO='{a}' AND IC_IS_PO_NO='{p1}'");
+            Sql("UPDATE LK_IC_IS SET IC_IS_IS_ST=1 WHERE IC_IS_IC_NO=@p0 AND IC_IS_PO_NO=@p1", a, p1);
             foreach (string p in new[] { p1, p2 })
                 new LK_EQ_IS_Service().Add(new LK_EQ_IS { EQ_IS_EQ_NO = e, EQ_IS_PO_NO = p, COMPANYID = Co, DELETEFLAG = 0 });
-            Sql($"INSERT INTO LK_EQ_AP (EQ_AP_EQ_NO,EQ_AP_PO_NO) VALUES ('{e}','{p1}')");
+            Sql("INSERT INTO LK_EQ_AP (EQ_AP_EQ_NO,EQ_AP_PO_NO) VALUES (@p0,@p1)", e, p1);
             new LK_IC_TP_IS_Service().Add(new LK_IC_TP_IS { IC_TP_IS_IC_NO = No("TP"), IC_TP_IS_PO_NO = p2, IC_TP_IS_OR = 1, IC_TP_IS_SC = No("M"), DELETEFLAG = 0 });
 
             var g = Grid(); h.BindSupplementary(g, $" and t.company_id='{Co}'");
@@ -218,7 +213,7 @@ namespace BrateRex.Qx.IsoCert.Tests
         /// <summary>Boxes KS1 and KS2 of state S; KS1 holds keys K1 (cascaded into KS2), K2 and K3; certificate B (state 6) uses KS1 and isolates P.</summary>
         private void KeySafes()
         {
-            Sql($"INSERT INTO LU_KS_ST (LU_CODE,LU_DESC) VALUES ('{No("S")}','正常')");
+            Sql("INSERT INTO LU_KS_ST (LU_CODE,LU_DESC) VALUES (@p0,@p1)", No("S"), "正常");
             new SA_LK_BO_Service().Add(new SA_LK_BO { LK_BO_NO_P = No("KS1"), COMPANY_ID = Co, LK_BO_DE = "一号箱", LK_BO_ST = No("S"), DELETEFLAG = 0 });
             new SA_LK_BO_Service().Add(new SA_LK_BO { LK_BO_NO_P = No("KS2"), COMPANY_ID = Co, LK_BO_DE = "二号箱", LK_BO_ST = No("S"), DELETEFLAG = 0 });
             var keys = new SA_KS_KY_Service();
@@ -236,7 +231,7 @@ namespace BrateRex.Qx.IsoCert.Tests
         {
             KeySafes();
             string ks1 = No("KS1"), ks2 = No("KS2");
-            Sql($"INSERT INTO SA_TP_BO (TP_BO_ID,SA_TP_NM,SA_OT_ID,LK_BO_NO_P) VALUES ('{ks1}','一号','{No("OT")}','{ks1}')");
+            Sql("INSERT INTO SA_TP_BO (TP_BO_ID,SA_TP_NM,SA_OT_ID,LK_BO_NO_P) VALUES (@p0,@p1,@p2,@p0)", ks1, "一号", No("OT"));
 
             var g = Grid(); h.BindIC_KS_KY_Relation(g, ks1); Assert.Equal(3, Count(g.DataSource));
             g = Grid(); h.BindIC_KS_Relation(g, ks1); Assert.Equal(2, Count(g.DataSource));

@@ -20,7 +20,7 @@ namespace BrateRex.Qx.IsoCert.Tests
     {
         private static long Count(string strTable, string strColumn, string strValue)
         {
-            return Convert.ToInt64(DBHelper.QueryData("SELECT COUNT(*) FROM " + strTable + " WHERE " + strColumn + "='" + strValue + "'"));
+            return Convert.ToInt64(Sql("SELECT COUNT(*) FROM " + strTable + " WHERE " + strColumn + "=@p0", strValue));
         }
 
         private SA_SA_IC Change(SA_SA_IC ic, Action<SA_SA_IC> change)

@@ -1,4 +1,5 @@
 using System;
+using System.Data.Common;
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
@@ -71,6 +72,23 @@ namespace BrateRex.Qx.IsoCert.Tests
         protected void Option(string strKey, string strValue)
         {
             new T_OPTIONSCENTRAL_Service().Add(new T_OPTIONSCENTRAL { STROPTION = strKey, COMPANYID = Co, STRVALUE = strValue }, true);
+        }
+
+        /// <summary>Runs SQL whose values are the parameters @p0, @p1, ...; returns the first column of the first row.</summary>
+        protected static object Sql(string strSql, params object[] values)
+        {
+            using (DbConnection con = DBHelper.Connection)
+            using (DbCommand cmd = DBHelper.CreateCommand(strSql, con, null))
+            {
+                for (int i = 0; i < values.Length; i++)
+                {
+                    DbParameter parameter = cmd.CreateParameter();
+                    parameter.ParameterName = "@p" + i;
+                    parameter.Value = values[i];
+                    cmd.Parameters.Add(parameter);
+                }
+                return cmd.ExecuteScalar();
+            }
         }
 
         /// <summary>Waits up to ten seconds for work done on a background thread.</summary>
