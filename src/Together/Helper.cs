@@ -27,7 +27,7 @@ namespace BrateRex.Qx.Together
         /// <summary>The setting's text, "" when it is not set.</summary>
         public static string PE_Config_Cancel(string strCompanyID, string strKey)
         {
-            var option = SC_Options.GetOne(o => o.STROPTION == strKey && o.COMPANYID == strCompanyID);
+            var option = OptionsService.GetOne(o => o.STROPTION == strKey && o.COMPANYID == strCompanyID);
             return option == null || option.STRVALUE == null ? string.Empty : option.STRVALUE;
         }
 
@@ -95,6 +95,6 @@ namespace BrateRex.Qx.Together
             return qf == null ? string.Empty : qf.LU_DESC;
         }
 
-        private static readonly T_OPTIONSCENTRAL_Service SC_Options = new T_OPTIONSCENTRAL_Service();
+        private static readonly T_OPTIONSCENTRAL_Service OptionsService = new T_OPTIONSCENTRAL_Service();
     }
 }
