@@ -117,8 +117,7 @@ namespace BrateRex.Qx.ORM.OpenAccess
                     PropertyInfo p = typeof(TRow).GetProperty(dc.ColumnName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
                     if (p != null && p.CanWrite && dr[dc] != DBNull.Value) p.SetValue(row, ChangeType(dr[dc], p.PropertyType), null);
                 }
-                T entity = row as T;
-                if (entity != null && typeof(TRow) == typeof(T)) Loaded.Add(entity, null);
+                if (typeof(TRow) == typeof(T)) Loaded.Add(row as T, null);
                 rows.Add(row);
             }
             return rows;
