@@ -15,13 +15,12 @@ namespace Telerik.Web.UI
         public int PageSize { get; set; } = 10;
         public bool AllowCustomPaging { get; set; }
         public int VirtualItemCount { get; set; }
-        /// <summary>The sort expression the page set on the grid, or null when it has none.</summary>
-        public string SortString { get; set; }
         public IList<GridDataItem> Items { get { return items; } }
 
+        /// <summary>The grid's sort expression: none, as no page sorts this grid.</summary>
         public string GetSortString()
         {
-            return SortString;
+            return null;
         }
     }
 
