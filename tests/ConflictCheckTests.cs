@@ -30,11 +30,6 @@ namespace BrateRex.Qx.IsoCert.Tests
             return new LK_IC_IS_Service(Co).GetOne(o => o.IC_IS_IC_NO == strIcCo && o.IC_IS_PO_NO == strIsoCo);
         }
 
-        private int? EqSt(string strEq)
-        {
-            return new CM_EQ_MA_Service().GetOne(strEq, Co).EQ_MA_EL_ST;
-        }
-
         [Fact]
         public void CheckISO_CO_CK_ConflictOnlyWhenAnotherCertificateHoldsAnotherScope()
         {

@@ -49,11 +49,6 @@ namespace BrateRex.Qx.IsoCert.Tests
             return new LK_KS_IS_Service().GetOne(o => o.KS_IS_KS_NO == strKs && o.KS_IS_PO_NO == strIsoCo) != null;
         }
 
-        private int? EqSt(string strEq)
-        {
-            return new CM_EQ_MA_Service().GetOne(strEq, Co).EQ_MA_EL_ST;
-        }
-
         private string[] CertWithSheet(string strIc, string strKs, int intCount)
         {
             Ic(strIc, 1, strKs);

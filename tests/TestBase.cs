@@ -68,6 +68,12 @@ namespace BrateRex.Qx.IsoCert.Tests
             return eq;
         }
 
+        /// <summary>The equipment's state as the database now holds it.</summary>
+        protected int? EqSt(string strEqCo)
+        {
+            return new CM_EQ_MA_Service().GetOne(strEqCo, Co).EQ_MA_EL_ST;
+        }
+
         /// <summary>Sets a company option (T_OPTIONSCENTRAL).</summary>
         protected void Option(string strKey, string strValue)
         {
