@@ -133,7 +133,6 @@ namespace BrateRex.Qx.IsoCert.Tests
             string e = No("E"), a = No("A"), p1 = No("P1"), p2 = No("P2"), p3 = No("P3");
             Eq(e); Eq(No("E3"));
             Po(p1, No("T"), No("M"), e, "d1"); Po(p2, No("T"), No("M"), e, "d2"); Po(p3, No("T"), No("M"), No("E3"), "d3");
-            Sql("UPDATE SA_IS_PO SET IS_SUPPLEMENTARY=0 WHERE COMPANY_ID=@p0", Co);
             Cert(a);
             var lk = Measure(a, p1, 1, No("M"));
             lk.PE_TL_NO = No("TL"); lk.IC_IS_PO_QF = No("QF");
