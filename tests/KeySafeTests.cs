@@ -227,7 +227,7 @@ namespace BrateRex.Qx.IsoCert.Tests
         }
 
         [Fact]
-        public void CopyEqToKs_LinksEquipmentOnceRevivesDeletedLinkAndRefusesDeletedEquipment()
+        public void CopyEqToKs_AndSaveIcIsoToKs_LinkEquipmentAndMeasuresOnceToTheSheet()
         {
             string ks = No("SD"), e = No("E1"), a = No("ICA");
             var ic = Ic(a);
@@ -249,9 +249,23 @@ namespace BrateRex.Qx.IsoCert.Tests
             new BrateRex.Qx.Module.Common.Service.CM_EQ_MA_Service().Update(eq, true);
             Assert.Equal("设备【" + e + "】已删除或不存在！", cert.CopyEqToKs(ks, a, Co));
 
+            Po(No("P1"), strCo: "M1"); Po(No("P2"), strCo: "M2");
             Measure(a, No("P1"), 1);
+            var lk = Measure(a, No("P2"), 2, intLk: 1);
+            lk.IC_IS_KY_NO = "K2";
+            new LK_IC_IS_Service(Co).Update(lk, true);
             Assert.Equal("", cert.SaveIcIsoToKs(a, ks, User));
-            Assert.Empty(new LK_KS_IS_Service().GetList(o => o.KS_IS_KS_NO == ks));
+            var rows = new LK_KS_IS_Service().GetList(o => o.KS_IS_KS_NO == ks).OrderBy(o => o.KS_IS_PO_NO).ToList();
+            Assert.Equal(new[] { No("P1"), No("P2") }, rows.Select(o => o.KS_IS_PO_NO));
+            Assert.Equal(new[] { "M1", "M2" }, rows.Select(o => o.KS_IS_SC));
+            Assert.Equal(new int?[] { 0, 1 }, rows.Select(o => o.KS_IS_LK));
+            Assert.Equal(new[] { null, "K2" }, rows.Select(o => o.KS_IS_KY_NO));
+            Assert.Equal(new int?[] { 1, 2 }, rows.Select(o => o.KS_IS_OR));
+            Assert.Equal("", cert.SaveIcIsoToKs(a, ks, User));
+            Assert.Equal(2, new LK_KS_IS_Service().GetList(o => o.KS_IS_KS_NO == ks).Count);
+            var g = new Telerik.Web.UI.RadGrid();
+            new BrateRex.Qx.IsoCert.HelperInfo.IsoBindHelper().BindKeySafe_Detail(g, ks);
+            Assert.Equal(2, ((System.Data.DataView)g.DataSource).Count);
         }
     }
 }

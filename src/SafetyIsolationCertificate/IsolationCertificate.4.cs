@@ -357,6 +357,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 {
                     var objKs1 = objKs.GetList(a => a.KS_IS_KS_NO == strKsCo);
                     int iKsOr = 0;
+                    GetKs_IsoPointOrder(strKsCo, ref iKsOr);
                     // Measure details are fetched once for all distinct measure numbers on the
                     // certificate.
                     string[] strPoCo = objS.Select(a => a.IC_IS_PO_NO).Distinct().ToArray();
@@ -374,6 +375,13 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                             {
                                 string strSc = objI.IS_PO_CO;
                                 DateTime strDt = System.DateTime.Now;
+                                // A row the sheet already has for this point is revived and updated.
+                                var objK = objKs1.FirstOrDefault(a => a.KS_IS_PO_NO == strIsoCo);
+                                bool bl = objK == null;
+                                if (bl) objK = new LK_KS_IS { KS_IS_KS_NO = strKsCo, KS_IS_PO_NO = strIsoCo };
+                                objK.KS_IS_OR = iKsOr++; objK.KS_IS_KY_NO = strKyCo; objK.KS_IS_SC = strSc; objK.KS_IS_LK = iLk;
+                                objK.DELETEFLAG = 0; objK.SY_IB = strUserID; objK.SY_IS = strDt;
+                                if (bl) objKs.Add(objK, true); else objKs.Update(objK, true);
                             }
                         }
                     }

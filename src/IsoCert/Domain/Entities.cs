@@ -217,6 +217,11 @@ namespace BrateRex.Qx.IsoCert.Domain
         public string KS_IS_PO_NO { get; set; }
         public int? KS_IS_OR { get; set; }
         public int? DELETEFLAG { get; set; }
+        public string KS_IS_KY_NO { get; set; }
+        public string KS_IS_SC { get; set; }
+        public int? KS_IS_LK { get; set; }
+        public string SY_IB { get; set; }
+        public DateTime? SY_IS { get; set; }
     }
 
     public class LK_EQ_IS
