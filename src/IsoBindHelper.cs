@@ -657,8 +657,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
 
                 StringBuilder SBKY = new StringBuilder();
                 SBKY.Append("SELECT A.KS_KY_KS_NO,A.KS_KY_SE_KS,A.KS_KY_NO,B.LK_BO_DE,c.sa_ic_no_p FROM SA_KS_KY A LEFT JOIN SA_LK_BO B ON A.KS_KY_KS_NO=B.LK_BO_NO_P LEFT JOIN Sa_Sa_Ic c on a.ks_ky_ks_no=c.sa_ic_ks WHERE ");
-                SBKY.Append(" A.KS_KY_SE_KS ='" + KS_KY_KS_NO + "' AND A.KS_KY_SE_KS IS NOT NULL and A.COMPANYID='" + strCompany_ID + "' and A.DELETEFLAG = 0 AND B.LK_BO_NO_P IS NOT NULL AND B.DELETEFLAG = 0 AND B.COMPANY_ID ='" + strCompany_ID + "'");
-                strKeySql = DBHelper.QueryToDataSet(DBHelper.ConnectString, SBKY.ToString(), SrDs, "DGCK");
+                SBKY.Append(" A.KS_KY_SE_KS =@KS_KY_KS_NO AND A.KS_KY_SE_KS IS NOT NULL and A.COMPANYID=@COMPANY_ID and A.DELETEFLAG = 0 AND B.LK_BO_NO_P IS NOT NULL AND B.DELETEFLAG = 0 AND B.COMPANY_ID =@COMPANY_ID");
+                strKeySql = DBHelper.QueryToDataSet(DBHelper.ConnectString, SBKY.ToString(), SrDs, "DGCK", DBHelper.CreateParameter("@KS_KY_KS_NO", KS_KY_KS_NO), DBHelper.CreateParameter("@COMPANY_ID", strCompany_ID));
                 DGCrossKey.DataSource = SrDs.Tables["DGCK"].DefaultView;
             }
             catch
@@ -676,8 +676,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                 StringBuilder SBKY = new StringBuilder();
                 DataSet DsT = new DataSet();
                 SBKY.Append("SELECT A.KS_KY_KS_NO,A.KS_KY_SE_KS,A.KS_KY_NO,(select s.LK_BO_DE from SA_LK_BO s where s.LK_BO_NO_P = A.KS_KY_SE_KS) LK_BO_DE,c.sa_ic_no_p FROM SA_KS_KY A LEFT JOIN SA_LK_BO B ON A.KS_KY_KS_NO=B.LK_BO_NO_P LEFT JOIN Sa_Sa_Ic c on a.KS_KY_SE_KS=c.sa_ic_ks  WHERE ");
-                SBKY.Append(" A.KS_KY_KS_NO ='" + KS_KY_KS_NO + "' AND KS_KY_SE_KS IS NOT NULL and A.COMPANYID='" + strCompany_ID + "' and A.DELETEFLAG = 0 AND B.LK_BO_NO_P IS NOT NULL AND B.DELETEFLAG = 0 AND B.COMPANY_ID ='" + strCompany_ID + "'");
-                strKeySql = DBHelper.QueryToDataSet(DBHelper.ConnectString, SBKY.ToString(), DsT, "DGCK");
+                SBKY.Append(" A.KS_KY_KS_NO =@KS_KY_KS_NO AND KS_KY_SE_KS IS NOT NULL and A.COMPANYID=@COMPANY_ID and A.DELETEFLAG = 0 AND B.LK_BO_NO_P IS NOT NULL AND B.DELETEFLAG = 0 AND B.COMPANY_ID =@COMPANY_ID");
+                strKeySql = DBHelper.QueryToDataSet(DBHelper.ConnectString, SBKY.ToString(), DsT, "DGCK", DBHelper.CreateParameter("@KS_KY_KS_NO", KS_KY_KS_NO), DBHelper.CreateParameter("@COMPANY_ID", strCompany_ID));
                 DGCrossKeytwo.DataSource = DsT.Tables["DGCK"].DefaultView;
             }
             catch
@@ -709,7 +709,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             else
             {
-                strSql += " AND LU_SD_IT.SD_IT_TY !='1'";
+                strSql += " AND (LU_SD_IT.SD_IT_TY !='1' or LU_SD_IT.SD_IT_TY is null)";
             }
             strSql += " ORDER BY HC_IS_IS_OR ASC";
             strResult = DBHelper.QueryToDataSet(StrConString, strSql, SrDs, "ICISO");
@@ -908,7 +908,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             string strResult = "";
             DataSet SrDs = new DataSet();
             if (strKsCo == "") return;
-            strSql = "SELECT KS_IS_PO_NO ,KS_IS_OR ,KS_IS_KY_NO ,IS_PO_DE ,IS_PO_TY ,KS_IS_SC ,LU_SD_IC.LU_DESC KS_IS_SC_C FROM LK_KS_IS, ( SA_IS_PO LEFT JOIN LU_SD_IC ON LU_SD_IC.LU_CODE=SA_IS_PO.IS_PO_CO AND SA_IS_PO.DELETEFLAG=0 AND SA_IS_PO.COMPANY_ID='" + LoginInfo.CompanyCode + "') WHERE (LK_KS_IS.KS_IS_PO_NO = SA_IS_PO.IS_PO_NO_P) AND (KS_IS_KS_NO = '" + strKsCo + "') AND LK_KS_IS.Deleteflag='0' ORDER BY KS_IS_OR";
+            strSql = "SELECT KS_IS_PO_NO ,KS_IS_OR ,KS_IS_KY_NO ,IS_PO_DE ,IS_PO_TY ,KS_IS_SC ,LU_SD_IC.LU_DESC KS_IS_SC_C FROM LK_KS_IS, ( SA_IS_PO LEFT JOIN LU_SD_IC ON LU_SD_IC.LU_CODE=SA_IS_PO.IS_PO_CO AND LU_SD_IC.COMPANYID=SA_IS_PO.COMPANY_ID AND SA_IS_PO.DELETEFLAG=0 AND SA_IS_PO.COMPANY_ID='" + LoginInfo.CompanyCode + "') WHERE (LK_KS_IS.KS_IS_PO_NO = SA_IS_PO.IS_PO_NO_P) AND (KS_IS_KS_NO = '" + strKsCo + "') AND LK_KS_IS.Deleteflag='0' ORDER BY KS_IS_OR";
             strResult = DBHelper.QueryToDataSet(strConnectString, strSql, SrDs, "KS_ISO");
             dgDetail.DataSource = SrDs.Tables["KS_ISO"].DefaultView;
         }
@@ -1362,7 +1362,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             try
             {
                 string sql = @" SELECT * from (select row_number() over(order by SA_IC_NO_P desc) rn,S.SA_IC_NO_P,CT.LU_DESC,T.GN_ST_DE,S.SA_IC_SC,S.SA_IC_KS,S.SA_IC_IS_ID,C.US_NAME SA_IC_IS_DE,S.SA_IC_IS_DA FROM SA_SA_IC S 
-                                LEFT JOIN LK_IC_IS L ON  S.SA_IC_NO_P=L.IC_IS_IC_NO                    
                                 LEFT JOIN LU_SA_CT CT ON S.SA_IC_TY=CT.LU_CODE
                                 LEFT JOIN LU_GN_ST T ON S.SA_IC_ST=T.GN_ST_ST_P
                                 LEFT JOIN C_USER C ON S.SA_IC_IS_ID =C.US_CODE
@@ -1374,7 +1373,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
 
                 if (!string.IsNullOrEmpty(eqs))
                 {
-                    sql += " AND L.IC_IS_PO_NO ='" + eqs + "'";
+                    sql += " AND S.SA_IC_NO_P IN (SELECT L.IC_IS_IC_NO FROM LK_IC_IS L WHERE L.IC_IS_PO_NO ='" + eqs + "')";
                 }
                 if (types != null && types.Count > 0)
                 {
@@ -1400,8 +1399,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                             LEFT JOIN LU_SD_IC C ON S.IS_PO_CO=C.LU_CODE
                         {0})".FormatWith(GetWhere);
 
-            DataSet SrDs = DBHelper.QueryToDataSet(sqlStr);
-            var count = SrDs.Tables.Count == 0 ? 0 : SrDs.Tables[0].Rows.Count;
+            DataSet SrDs = DBHelper.QueryToDataSet(sqlStr + " where Order_Num between " + (dgMain.CurrentPageIndex * dgMain.PageSize + 1) + " and " + (dgMain.PageSize * (dgMain.CurrentPageIndex + 1)));
+            var count = DBHelper.QueryData("SELECT count(1) FROM (" + sqlStr + ")");
             int i_count = Convert.ToInt32(count);
             dgMain.DataSource = SrDs;
             //Count

@@ -141,7 +141,7 @@ namespace BrateRex.Qx.IsoCert.Tests
             Sql("UPDATE LK_IC_IS SET IC_IS_IS_ST=1 WHERE IC_IS_IC_NO=@p0 AND IC_IS_PO_NO=@p1", a, p1);
             foreach (string p in new[] { p1, p2 })
                 new LK_EQ_IS_Service().Add(new LK_EQ_IS { EQ_IS_EQ_NO = e, EQ_IS_PO_NO = p, COMPANYID = Co, DELETEFLAG = 0 });
-            Sql("INSERT INTO LK_EQ_AP (EQ_AP_EQ_NO,EQ_AP_PO_NO) VALUES (@p0,@p1)", e, p1);
+            foreach (string p in new[] { p1, p2, p3 }) Sql("INSERT INTO LK_EQ_AP (EQ_AP_EQ_NO,EQ_AP_PO_NO) VALUES (@p0,@p1)", e, p);
             new LK_IC_TP_IS_Service().Add(new LK_IC_TP_IS { IC_TP_IS_IC_NO = No("TP"), IC_TP_IS_PO_NO = p2, IC_TP_IS_OR = 1, IC_TP_IS_SC = No("M"), DELETEFLAG = 0 });
 
             var g = Grid(); h.BindSupplementary(g, $" and t.company_id='{Co}'");
@@ -168,7 +168,7 @@ namespace BrateRex.Qx.IsoCert.Tests
             g = Grid(); h.BindMakeSureIC_Iso(g, Co, a); Assert.Equal(2, Count(g.DataSource)); Assert.Equal(p1, Val(g.DataSource, 0, "IC_IS_PO_NO"));
             g = Grid(); h.BindResetIC_IS(g, Co, a); Assert.Equal(2, Count(g.DataSource)); Assert.Equal("断开", Val(g.DataSource, 1, "IC_IS_SC_C"));
             g = Grid(); h.GetAPList(g, $" where L.EQ_AP_EQ_NO='{e}'", Co);
-            Assert.Equal("接地线", One(g, "IS_PO_TY_DE")); Assert.Equal(1, g.VirtualItemCount);
+            Assert.Equal(p1, One(g, "EQ_AP_PO_NO")); Assert.Equal("接地线", One(g, "IS_PO_TY_DE")); Assert.Equal(3, g.VirtualItemCount);
         }
 
         [Fact]
@@ -250,6 +250,14 @@ namespace BrateRex.Qx.IsoCert.Tests
             Assert.Equal(4, keys.Tables["Keys"].Rows.Count);
             Assert.Equal(1, kyInKs.Tables["KyInKs"].Rows.Count);
             Assert.Equal(1, ksIso.Tables["KsIso"].Rows.Count);
+
+            // A box number with a quote, as typed in the text box, is looked up as it is.
+            string ks3 = No("KS'3");
+            new SA_LK_BO_Service().Add(new SA_LK_BO { LK_BO_NO_P = ks3, COMPANY_ID = Co, LK_BO_DE = "三号箱", DELETEFLAG = 0 });
+            new SA_KS_KY_Service().Add(new SA_KS_KY { KS_KY_KS_NO = ks1, KS_KY_NO = "K4", KS_KY_SE_KS = ks3, COMPANYID = Co, DELETEFLAG = 0 });
+            new SA_KS_KY_Service().Add(new SA_KS_KY { KS_KY_KS_NO = ks3, KS_KY_NO = "K5", KS_KY_SE_KS = ks2, COMPANYID = Co, DELETEFLAG = 0 });
+            g = Grid(); h.KeySafeIsoAndCrossKey(g, ks3, Co); Assert.Equal("一号箱", One(g, "LK_BO_DE"));
+            g = Grid(); h.KeySafeIsoAndCrossKeytwo(g, ks3, Co); Assert.Equal("二号箱", One(g, "LK_BO_DE"));
         }
 
         [Fact]

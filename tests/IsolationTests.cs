@@ -101,13 +101,14 @@ namespace BrateRex.Qx.IsoCert.Tests
         }
 
         [Fact]
-        public void SaveIsolationPoint_NonNumericDangerThrowsBeforeDrawingNumber()
+        public void SaveIsolationPoint_NonNumericDangerGivesZeroBeforeDrawingNumber()
         {
             string strNo = "", strInfo = "";
             var sl = Point("", "T1", "x");
             sl["ISOIS_DANGER"] = "";
 
-            Assert.Throws<FormatException>(() => new Isolation().SaveIsolationPoint(ref strNo, ref sl, ref strInfo, Co));
+            Assert.Equal(0, new Isolation().SaveIsolationPoint(ref strNo, ref sl, ref strInfo, Co));
+            Assert.NotEqual("", strInfo);
             Assert.Equal("", strNo);
         }
 
@@ -137,9 +138,11 @@ namespace BrateRex.Qx.IsoCert.Tests
             var iso = new Isolation();
             string strInfo = "x";
             Po(No("P"));
+            new SA_IS_PO_Service().Add(new SA_IS_PO { IS_PO_NO_P = No("P"), COMPANY_ID = Co + "X", DELETEFLAG = 0, CM_TIMESTAMP = 0 });
 
             Assert.True(iso.DeleteIsoPoint(No("P"), Co, ref strInfo));
             Assert.Equal("", strInfo);
+            Assert.Equal(0, new SA_IS_PO_Service().GetOne(No("P"), Co + "X").DELETEFLAG);
             var po = Read(No("P"));
             Assert.Equal(1, po.DELETEFLAG);
             Assert.Equal(User, po.DELETEID);

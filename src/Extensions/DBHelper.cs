@@ -39,6 +39,11 @@ namespace BrateRex.Qx.Extensions
             return new MySqlCommand(strSql, (MySqlConnection)con, (MySqlTransaction)tran);
         }
 
+        public static DbParameter CreateParameter(string strName, object value)
+        {
+            return new MySqlParameter(strName, value ?? DBNull.Value);
+        }
+
         public static DataSet QueryToDataSet(string strSql)
         {
             DataSet ds = new DataSet();
@@ -52,13 +57,14 @@ namespace BrateRex.Qx.Extensions
             return QueryToDataSet(strConnectString, strSql, ds, "Table");
         }
 
-        public static string QueryToDataSet(string strConnectString, string strSql, DataSet ds, string strTableName)
+        public static string QueryToDataSet(string strConnectString, string strSql, DataSet ds, string strTableName, params DbParameter[] parameters)
         {
             try
             {
                 using (DbConnection con = CreateConnection(strConnectString))
                 using (DbDataAdapter da = new MySqlDataAdapter(strSql, (MySqlConnection)con))
                 {
+                    foreach (DbParameter parameter in parameters) da.SelectCommand.Parameters.Add(parameter);
                     da.Fill(ds, strTableName);
                 }
                 return "";

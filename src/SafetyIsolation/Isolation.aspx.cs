@@ -110,10 +110,11 @@ using System.Data.Common;
             string strStNo = slIsoData["ISOLATION_NOST"].ToString();
             string strStIso = slIsoData["ISOLATION_ST"].ToString();
             string strNotes = slIsoData["ISOLATION_JXZY"].ToString();
-            // Convert.ToInt32 throws here on empty or non-numeric text, before the try block, so
-            // the exception reaches the caller instead of coming back as 0 with a message. Missing
-            // keys in slIsoData likewise throw on ToString.
-            int? intIS_DANGER = Convert.ToInt32(slIsoData["ISOIS_DANGER"].ToString());
+            // Empty or non-numeric danger text comes back as 0 with the message. Missing keys in
+            // slIsoData throw on ToString.
+            int? intIS_DANGER;
+            try { intIS_DANGER = Convert.ToInt32(slIsoData["ISOIS_DANGER"].ToString()); }
+            catch (FormatException ex) { strInfo = ex.Message; return 0; }
             string strDangerAttr = slIsoData["ISOIS_PO_DG_DE"].ToString();
             string strIsoPointStep = slIsoData["ISOIS_PO_QF"].ToString();
             string strSY_IB = slIsoData["ISOSY_IB"].ToString();
@@ -353,15 +354,14 @@ using System.Data.Common;
 
                 DbCommand cmd = DBHelper.CreateCommand(null, null, null);
                 // The delete is a soft delete done in raw SQL: DELETEFLAG=1 plus who and when,
-                // matched on the point number only, so every row with this number is flagged
-                // whatever its company. The date text comes from DateTime.Now.ToString(), so it
-                // must match the to_date pattern under the server's culture or the update throws
-                // and false is returned.
-                string strSql = " update SA_IS_PO set DELETEDATE=to_date('" + DateTime.Now.ToString() + "','yyyy-mm-dd hh24:mi:ss')," +
-                                " DELETEID='" + (LoginInfo.UserId + string.Empty).Replace("'", "''") + "',DELETEFLAG=1 where is_po_no_p='" + (strIsoPointNo ?? string.Empty).Replace("'", "''") + "'";
-                // The result text of the update is not checked, so this method returns true even
-                // when no row matched.
+                // matched on the point number and the company. The date text is written in the
+                // to_date pattern whatever the server's culture.
+                string strSql = " update SA_IS_PO set DELETEDATE=to_date('" + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "','yyyy-mm-dd hh24:mi:ss')," +
+                                " DELETEID='" + (LoginInfo.UserId + string.Empty).Replace("'", "''") + "',DELETEFLAG=1 where is_po_no_p='" + (strIsoPointNo ?? string.Empty).Replace("'", "''") + "' and COMPANY_ID=@COMPANY_ID";
+                cmd.Parameters.Add(DBHelper.CreateParameter("@COMPANY_ID", strCompanyID));
+                // A failed update returns false with its message; no matching row still returns true.
                 string strResult = DBHelper.UpdataToDatabase(myConn, cmd, strSql);
+                if (strResult != "") { strInfo = strResult; return false; }
             }
             catch (Exception s)
             {
