@@ -163,9 +163,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     _LK_IS_MT_Model.COMPANY_ID = CompanyCode;
                     if (!SA_IC_ST.HasValue)
                     {
-                        // Unlike MonitoringRecord, this status lookup does not filter by company,
-                        // so a rule with the same number in another company can match.
-                        SA_SA_IC _SA_SA_IC_Model = _SA_SA_IC_Service.GetOne(o => o.SA_IC_NO_P == _LK_IC_IS_Model_1.IC_IS_IC_NO);
+                        SA_SA_IC _SA_SA_IC_Model = _SA_SA_IC_Service.GetOne(o => o.SA_IC_NO_P == _LK_IC_IS_Model_1.IC_IS_IC_NO && o.COMPANY_ID == CompanyCode);
                         _LK_IS_MT_Model.STATU = _SA_SA_IC_Model == null ? null : _SA_SA_IC_Model.SA_IC_ST;//取安规的状态
                     }
                     else

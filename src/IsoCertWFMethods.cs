@@ -823,9 +823,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             strCompanyID = _SA_SA_IC_One == null ? Extensions.LoginInfo.CompanyCode : _SA_SA_IC_One.COMPANY_ID;
             if (strErr != "")
             { return strErr; }
-            // Every live permit under the certificate must have a state whose text is contained in
-            // one of the PE_Check_WorkFinished entries. Because the test uses Contains, state "1"
-            // matches an entry "11".
+            // Every live permit under the certificate must have a state that is one of the
+            // PE_Check_WorkFinished entries.
             var s_wo_sd_list = _SA_WO_SD_Service.GetList(a => a.WO_SD_IC == strIcCo && a.DELETEFLAG == 0 && a.COMPANY_ID == strCompanyID);
             if (s_wo_sd_list.FirstOrDefault() != null)
             {
@@ -839,7 +838,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                         strErr = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_ICPEStEmpty") as string).FormatWith(strPeNo);
                         return strErr;
                     }
-                    if (_pe_st_List.FirstOrDefault(a => a.Contains(strPeSt)) == null)
+                    if (_pe_st_List.FirstOrDefault(a => a == strPeSt) == null)
                     {
                         strErr = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_ICPEStError") as string).FormatWith(strPeNo);
                         return strErr;
@@ -890,7 +889,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                         strErr = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_ICPEStEmpty") as string).FormatWith(strPeNo);
                         return strErr;
                     }
-                    if (_pe_st_List.FirstOrDefault(a => a.Contains(strPeSt)) == null)
+                    if (_pe_st_List.FirstOrDefault(a => a == strPeSt) == null)
                     {
                         strErr = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_ICPEStError") as string).FormatWith(strPeNo);
                         return strErr;
@@ -930,7 +929,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                         strErr = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_ICPEStEmpty") as string).FormatWith(strPeNo);
                         return strErr;
                     }
-                    if (_pe_st_List.FirstOrDefault(a => a.Contains(strPeSt)) == null)
+                    if (_pe_st_List.FirstOrDefault(a => a == strPeSt) == null)
                     {
                         strErr = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_ICPEStError") as string).FormatWith(strPeNo);
                         return strErr;

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using BrateRex.Qx.IsoCert.Domain;
 using BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate;
 using BrateRex.Qx.IsoCert.Service;
@@ -109,6 +110,12 @@ namespace BrateRex.Qx.IsoCert.Tests
             Assert.Equal("", cert.SaveISOToIC(ic, No("P") + "*H2", User, Co));
             Assert.Equal("H2", M(ic, No("P")).HA_EQ_ID);
             Assert.Single(new LK_IC_IS_Service(Co).GetList(o => o.IC_IS_IC_NO == ic));
+
+            // Only the new measure is audited; neither the held point nor an unknown one is.
+            Assert.Equal("", cert.SaveISOToIC(ic, No("NONE"), User, Co));
+            WaitFor(() => new LK_IS_MT_Service().GetList(o => o.COMPANY_ID == Co).Count > 0);
+            Thread.Sleep(500);
+            Assert.Equal(No("P"), Assert.Single(new LK_IS_MT_Service().GetList(o => o.COMPANY_ID == Co)).IS_CODE);
         }
 
         [Fact]

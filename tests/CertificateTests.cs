@@ -64,7 +64,7 @@ namespace BrateRex.Qx.IsoCert.Tests
         {
             string a = No("ICA"), b = No("ICB");
             Ic(a, 5); Measure(a, No("P1"), 1);
-            Ic(b, 11); Measure(b, No("P1"), 1);
+            Ic(b, 11); // no measures
             var cert = new IsolationCertificate();
             string info = null;
 

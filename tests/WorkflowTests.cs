@@ -253,9 +253,9 @@ namespace BrateRex.Qx.IsoCert.Tests
             string a = No("A"), b = No("B"), c = No("C"), ks = No("KS");
             Option("PE_Check_WorkFinished", "11");
             Ic(a, 1, ks); Ic(b); Ic(c);
-            Pe(No("PA"), a, 1); // "11" contains "1"
+            Pe(No("PA"), a, 11);
             Pe(No("PB"), b, null);
-            Pe(No("PC"), c, 2);
+            Pe(No("PC"), c, 1); // "1" is not "11"
             Key(ks, "1", 1, No("OTHER"));
             Assert.Equal("钥匙箱【" + ks + "】未解锁！", W.ICStatusToCanRelease("", a, User));
             Assert.Equal("工作票【" + No("PB") + "】的状态为空！", W.ICStatusToCanRelease("", b, User));
@@ -266,7 +266,7 @@ namespace BrateRex.Qx.IsoCert.Tests
         public void ICStatusToCanRelease_DL_QD_BlockOnAnUnfinishedPermitOfTheCertificate()
         {
             string ic = No("IC");
-            Option("PE_Check_WorkFinished", "5");
+            Option("PE_Check_WorkFinished", "35"); // "3" is not "35"
             Ic(ic);
             Assert.Equal("", W.ICStatusToCanRelease_DL("", ic, User));
             Pe(No("P"), ic, 3);

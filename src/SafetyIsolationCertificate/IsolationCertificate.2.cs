@@ -438,10 +438,9 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 str_Error += ex.Message.ToString();
             }
 
-            // The insert is logged only when no error text was produced. The logged model is still
-            // new and unsaved when the certificate already held the point, when the point lookup
-            // failed, or when an exception happened before the insert.
-            if (string.IsNullOrEmpty(str_Error))
+            // The insert is logged only when no error text was produced and the measure was filled
+            // for saving; a point the certificate already holds or an unknown point is not logged.
+            if (string.IsNullOrEmpty(str_Error) && model.IC_IS_IC_NO != null)
             {
                 IC_IS_MonitoringThread.IC_IS_MonitoringInfo(model, sj, strUserID, "Insert", LoginInfo.CompanyCode, null, null);
             }

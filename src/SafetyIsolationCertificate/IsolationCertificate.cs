@@ -207,28 +207,28 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     }
 
                     if (HI_Lkisos.FirstOrDefault() != null) hiISOService.Add(HI_Lkisos, true);
-                    // The working link rows and the certificate are deleted only after the history
-                    // copies are added with immediate save. An exception before this point leaves
-                    // the working data in place.
-                    LK_Service.Delete(LK_Icisos, true);
-                    SA_Service.Delete(sa_ic, true);
-
-                    //因為兩個不同DB 無法使用TRANSACTION
-                    Favority fa = new Favority();
-                    // The history tables live in a different database from these service tables,
-                    // so no transaction spans both. By the time this call runs, the history rows
-                    // are written and the working rows deleted. A non-empty message here therefore
-                    // reports a failure after those changes have already been committed.
-                    strInfo = fa.SignToHistory(strIcNo, "PE_IsoCert");
-                    if (!string.IsNullOrEmpty(strInfo))
-                    {
-                        result = false;
-                        return result;
-                    }
-                    result = true;
                 }
+                // The working link rows and the certificate are deleted only after the history
+                // copies are added with immediate save. An exception before this point leaves
+                // the working data in place.
+                LK_Service.Delete(LK_Icisos, true);
+                SA_Service.Delete(sa_ic, true);
+
+                //因為兩個不同DB 無法使用TRANSACTION
+                Favority fa = new Favority();
+                // The history tables live in a different database from these service tables,
+                // so no transaction spans both. By the time this call runs, the history rows
+                // are written and the working rows deleted. A non-empty message here therefore
+                // reports a failure after those changes have already been committed.
+                strInfo = fa.SignToHistory(strIcNo, "PE_IsoCert");
+                if (!string.IsNullOrEmpty(strInfo))
+                {
+                    result = false;
+                    return result;
+                }
+                result = true;
             }
-            catch (Exception) { result = false; }
+            catch (Exception ex) { strInfo = ex.Message; result = false; }
             return result;
         }
 
