@@ -147,7 +147,7 @@ namespace BrateRex.Qx.ORM.OpenAccess
 
         protected static DbParameter Parameter(string strName, object value)
         {
-            return new MySqlParameter(strName, value ?? DBNull.Value);
+            return DBHelper.CreateParameter(strName, value);
         }
 
         private static string WhereKeys()
