@@ -89,7 +89,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
     {0} -- join表 
     {1} ";
             sqlstr_Count = StringExtensions.FormatWith(sqlstr_Count, Sql_LeftJoin, Sql_GetGridWhere);
-            var count = _SA_SA_IC_Service.GetCountBySQL<Object>(sqlstr_Count.ToString());
+            var count = _SA_SA_IC_Service.GetCountBySQL<Object>(sqlstr_Count);
             int i_count = Convert.ToInt32(count);
 
             dgMain.DataSource = DataList;
@@ -174,7 +174,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             //条数
             string sqlstr_count = "select count(*) from sa_is_po t left join lu_sd_it b on t.IS_PO_TY=b.lu_code and b.companyid='" +
                                      company_id + "' where IS_SUPPLEMENTARY=0 " + GetWhere;
-            var count = _SA_IS_PO_Service.GetCountBySQL<Object>(sqlstr_count.ToString());
+            var count = _SA_IS_PO_Service.GetCountBySQL<Object>(sqlstr_count);
             Int32 i_count = Convert.ToInt32(count);
 
             dgMain.AllowCustomPaging = true;  //这行是必须的
@@ -276,35 +276,35 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         /// </summary>
         public void BindBatchAddFrom(RadGrid dgDetail, string New_EQ)
         {
-            LK_EQ_IS_Service LK_EQ_IS = new LK_EQ_IS_Service();
+            LK_EQ_IS_Service _LK_EQ_IS_Service = new LK_EQ_IS_Service();
 
             string strSelectEq = New_EQ == null ? "" : New_EQ;
-            IList<LK_EQ_IS> isses = LK_EQ_IS.GetList(q => q.EQ_IS_EQ_NO == strSelectEq && q.DELETEFLAG == 0 && q.COMPANYID == LoginInfo.CompanyCode);
+            IList<LK_EQ_IS> isses = _LK_EQ_IS_Service.GetList(q => q.EQ_IS_EQ_NO == strSelectEq && q.DELETEFLAG == 0 && q.COMPANYID == LoginInfo.CompanyCode);
             if (isses.DefaultIfEmpty() != null)
             {
                 IList<SA_IS_PO> result = new List<SA_IS_PO>();
 
                 string[] isPoNos = isses.Select(o => o.EQ_IS_PO_NO).ToArray();
-                var qpuereys = _SA_IS_PO_Service.GetList(isPoNos, LoginInfo.CompanyCode);
+                var lstIsPo = _SA_IS_PO_Service.GetList(isPoNos, LoginInfo.CompanyCode);
 
                 foreach (var v in isses)
                 {
                     string strIso = v.EQ_IS_PO_NO;
-                    SA_IS_PO dr = qpuereys.Where(s => (s.IS_PO_NO_P == strIso && s.DELETEFLAG == 0 && s.COMPANY_ID == LoginInfo.CompanyCode)).FirstOrDefault();
+                    SA_IS_PO dr = lstIsPo.Where(s => (s.IS_PO_NO_P == strIso && s.DELETEFLAG == 0 && s.COMPANY_ID == LoginInfo.CompanyCode)).FirstOrDefault();
                     if (dr != null) result.Add(dr);
                 }
 
                 if (result.DefaultIfEmpty() != null)
                 {
-                    var T = SC<BrateRex.Qx.IsoCert.Service.LU_SD_IC_Service>.I.GetList(c => c.DELETEFLAG == 0 && c.COMPANYID == LoginInfo.CompanyCode);
-                    var V = SC<BrateRex.Qx.IsoCert.Service.LU_SD_IT_Service>.I.GetList(t => t.DELETEFLAG == 0 && t.COMPANYID == LoginInfo.CompanyCode);
+                    var lstSdIc = SC<BrateRex.Qx.IsoCert.Service.LU_SD_IC_Service>.I.GetList(c => c.DELETEFLAG == 0 && c.COMPANYID == LoginInfo.CompanyCode);
+                    var lstSdIt = SC<BrateRex.Qx.IsoCert.Service.LU_SD_IT_Service>.I.GetList(t => t.DELETEFLAG == 0 && t.COMPANYID == LoginInfo.CompanyCode);
 
 
                     //linq 多表关联写法
                     var join = from s in result
-                               join cd in T on s.IS_PO_CO equals cd.LU_CODE into tmp1
+                               join cd in lstSdIc on s.IS_PO_CO equals cd.LU_CODE into tmp1
                                from cc in tmp1.DefaultIfEmpty()
-                               join ty in V on s.IS_PO_TY equals ty.LU_CODE into tmp2
+                               join ty in lstSdIt on s.IS_PO_TY equals ty.LU_CODE into tmp2
                                from tt in tmp2.DefaultIfEmpty()
                                select new
                                {
@@ -439,11 +439,10 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         /// </summary>
         public void BindIC_KS_KY_Relation(RadGrid RadGridIC_KS, string strLeftKs)
         {
-            string strResult = string.Empty;
             string sqlStr = string.Empty;
             DataSet SrDs = new DataSet();
             sqlStr = @"SELECT SA_KS_KY.KS_KY_KS_NO,SA_KS_KY.KS_KY_NO,SA_KS_KY.KS_KY_SE_KS,SA_KS_KY.KS_KY_PE_NO,SA_KS_KY.KS_KY_LK, case when KS_KY_LK=0 then '可用的' else '已使用' end CAN_USE  FROM SA_KS_KY WHERE SA_KS_KY.KS_KY_KS_NO='" + strLeftKs + "'";
-            strResult = DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr, SrDs);
+            DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr, SrDs);
             RadGridIC_KS.DataSource = SrDs.Tables[0];
         }
 
@@ -452,12 +451,11 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         /// </summary>
         public void BindIC_KS_Relation(RadGrid RadGridPE_KS, string strKS_NO)
         {
-            string strResult = "";
             DataSet srcDs = new DataSet();
             string sqlStr = @" SELECT SA_KS_KY.KS_KY_KS_NO,SA_KS_KY.KS_KY_NO,SA_KS_KY.KS_KY_SE_KS,SA_KS_KY.KS_KY_PE_NO,SA_KS_KY.KS_KY_LK,
                         case when KS_KY_LK=0 then '可用的' else '已安全' end CAN_USE 
                         FROM SA_KS_KY WHERE SA_KS_KY.KS_KY_PE_NO IS NULL and SA_KS_KY.KS_KY_KS_NO='" + strKS_NO + "' and ks_ky_lk=-1";
-            strResult = DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr, srcDs);
+            DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr, srcDs);
             RadGridPE_KS.DataSource = srcDs.Tables[0];
         }
 
@@ -498,7 +496,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         /// </summary>
         public void BindIso_Cer_Main(RadGrid RadGridISO, RadGrid RadGridISO_O, int intTy, string strIcCo, string strCompany_ID)
         {
-            string strResult = string.Empty;
             if (string.IsNullOrEmpty(strIcCo)) return;
             StringBuilder sqlStr = new StringBuilder();
             DataSet SrDs = new DataSet();
@@ -518,7 +515,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             else if (intTy == 1)
                 sqlStr.Append(" AND (LU_SD_IT.SD_IT_TY='" + intTy + "' ) ");
             sqlStr.Append(" ORDER BY LK_IC_IS.IC_IS_OR ASC");
-            strResult = DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr.ToString(), SrDs, "ICISO");
+            DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr.ToString(), SrDs, "ICISO");
             if (intTy == 1)
             {
                 RadGridISO_O.DataSource = SrDs.Tables["ICISO"].DefaultView;
@@ -534,7 +531,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         /// </summary>
         public void BindIso_Cer_Scantion(RadGrid RadGridISO, string strIcCo, string strCompany_ID)
         {
-            string strResult = string.Empty;
             if (string.IsNullOrEmpty(strIcCo)) return;
             StringBuilder sqlStr = new StringBuilder();
             DataSet SrDs = new DataSet();
@@ -551,7 +547,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                 strCompany_ID, strIcCo));
             sqlStr.Append(" AND LK_IC_IS.IC_IS_IS_ST=1 ");
             sqlStr.Append(" ORDER BY LK_IC_IS.IC_IS_OR ASC");
-            strResult = DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr.ToString(), SrDs, "Scantion");
+            DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr.ToString(), SrDs, "Scantion");
             RadGridISO.DataSource = SrDs.Tables["Scantion"].DefaultView;
         }
 
@@ -565,21 +561,21 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             CM_EQ_MA_Service _CM_EQ_MA_Service = new CM_EQ_MA_Service();
 
             LK_RA_IC _LK_RA_IC_Domain_Temp = _LK_RA_IC_Service.GetOne(o => o.RA_IC_IC_NO == txtIcCo);
-            IList<CM_EQ_MA> ls = new List<CM_EQ_MA>();
+            IList<CM_EQ_MA> lstEqMa = new List<CM_EQ_MA>();
             if (_LK_RA_IC_Domain_Temp != null)
             {
-                IList<LK_RA_EQ> ls1 = _LK_RA_EQ_Service.GetList(o => o.RA_EQ_RA_ID == _LK_RA_IC_Domain_Temp.RA_IC_RA_NO);
+                IList<LK_RA_EQ> lstRaEq = _LK_RA_EQ_Service.GetList(o => o.RA_EQ_RA_ID == _LK_RA_IC_Domain_Temp.RA_IC_RA_NO);
 
-                for (int i = 0; i < ls1.Count; i++)
+                for (int i = 0; i < lstRaEq.Count; i++)
                 {
-                    LK_RA_EQ item = ls1[i];
+                    LK_RA_EQ item = lstRaEq[i];
 
-                    var item1 = _CM_EQ_MA_Service.GetOne(o => o.EQ_MA_NO_P == item.RA_EQ_EQ_ID && o.COMPANY_ID == strCompany_ID);
-                    if (item1 != null)
-                        ls.Add(item1);
+                    var eqMa = _CM_EQ_MA_Service.GetOne(o => o.EQ_MA_NO_P == item.RA_EQ_EQ_ID && o.COMPANY_ID == strCompany_ID);
+                    if (eqMa != null)
+                        lstEqMa.Add(eqMa);
                 }
             }
-            dgMain_RA_EQ.DataSource = ls;
+            dgMain_RA_EQ.DataSource = lstEqMa;
         }
         /// <summary>
         /// 获取锁匙箱编号
@@ -606,8 +602,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
 
                 foreach (DataRow dr in dt_Is.Rows)
                 {
-                    var ks_no1 = dr["SA_IC_KS"].ToString();
-                    list_KS.Add(ks_no1);
+                    list_KS.Add(dr["SA_IC_KS"].ToString());
                 }
                 //以被隔离设备为依据
                 if (dt_Is.Rows.Count > 0)
@@ -648,17 +643,15 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         /// </summary>
         public void KeySafeIsoAndCrossKey(RadGrid DGCrossKey, string txtSelectKeySafe, string strCompany_ID)
         {
-            string strKeySql = string.Empty;
             DataSet SrDs = new DataSet();
-            string KS_KY_KS_NO = "空";
-            KS_KY_KS_NO = txtSelectKeySafe;
+            string KS_KY_KS_NO = txtSelectKeySafe;
             try
             {
 
                 StringBuilder SBKY = new StringBuilder();
                 SBKY.Append("SELECT A.KS_KY_KS_NO,A.KS_KY_SE_KS,A.KS_KY_NO,B.LK_BO_DE,c.sa_ic_no_p FROM SA_KS_KY A LEFT JOIN SA_LK_BO B ON A.KS_KY_KS_NO=B.LK_BO_NO_P LEFT JOIN Sa_Sa_Ic c on a.ks_ky_ks_no=c.sa_ic_ks WHERE ");
                 SBKY.Append(" A.KS_KY_SE_KS =@KS_KY_KS_NO AND A.KS_KY_SE_KS IS NOT NULL and A.COMPANYID=@COMPANY_ID and A.DELETEFLAG = 0 AND B.LK_BO_NO_P IS NOT NULL AND B.DELETEFLAG = 0 AND B.COMPANY_ID =@COMPANY_ID");
-                strKeySql = DBHelper.QueryToDataSet(DBHelper.ConnectString, SBKY.ToString(), SrDs, "DGCK", DBHelper.CreateParameter("@KS_KY_KS_NO", KS_KY_KS_NO), DBHelper.CreateParameter("@COMPANY_ID", strCompany_ID));
+                DBHelper.QueryToDataSet(DBHelper.ConnectString, SBKY.ToString(), SrDs, "DGCK", DBHelper.CreateParameter("@KS_KY_KS_NO", KS_KY_KS_NO), DBHelper.CreateParameter("@COMPANY_ID", strCompany_ID));
                 DGCrossKey.DataSource = SrDs.Tables["DGCK"].DefaultView;
             }
             catch
@@ -668,16 +661,14 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
 
         public void KeySafeIsoAndCrossKeytwo(RadGrid DGCrossKeytwo, string txtSelectKeySafe, string strCompany_ID)
         {
-            string strKeySql = string.Empty;
-            string KS_KY_KS_NO = "空";
-            KS_KY_KS_NO = txtSelectKeySafe;
+            string KS_KY_KS_NO = txtSelectKeySafe;
             try
             {
                 StringBuilder SBKY = new StringBuilder();
                 DataSet DsT = new DataSet();
                 SBKY.Append("SELECT A.KS_KY_KS_NO,A.KS_KY_SE_KS,A.KS_KY_NO,(select s.LK_BO_DE from SA_LK_BO s where s.LK_BO_NO_P = A.KS_KY_SE_KS) LK_BO_DE,c.sa_ic_no_p FROM SA_KS_KY A LEFT JOIN SA_LK_BO B ON A.KS_KY_KS_NO=B.LK_BO_NO_P LEFT JOIN Sa_Sa_Ic c on a.KS_KY_SE_KS=c.sa_ic_ks  WHERE ");
                 SBKY.Append(" A.KS_KY_KS_NO =@KS_KY_KS_NO AND KS_KY_SE_KS IS NOT NULL and A.COMPANYID=@COMPANY_ID and A.DELETEFLAG = 0 AND B.LK_BO_NO_P IS NOT NULL AND B.DELETEFLAG = 0 AND B.COMPANY_ID =@COMPANY_ID");
-                strKeySql = DBHelper.QueryToDataSet(DBHelper.ConnectString, SBKY.ToString(), DsT, "DGCK", DBHelper.CreateParameter("@KS_KY_KS_NO", KS_KY_KS_NO), DBHelper.CreateParameter("@COMPANY_ID", strCompany_ID));
+                DBHelper.QueryToDataSet(DBHelper.ConnectString, SBKY.ToString(), DsT, "DGCK", DBHelper.CreateParameter("@KS_KY_KS_NO", KS_KY_KS_NO), DBHelper.CreateParameter("@COMPANY_ID", strCompany_ID));
                 DGCrossKeytwo.DataSource = DsT.Tables["DGCK"].DefaultView;
             }
             catch
@@ -694,7 +685,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         {
             string StrConString = DBHelper.ConnectString;
             string strSql = "";
-            string strResult = "";
             DataSet SrDs = new DataSet();
             if (strIcCo == "") return;
             strIcCo = CODEID;
@@ -712,7 +702,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                 strSql += " AND (LU_SD_IT.SD_IT_TY !='1' or LU_SD_IT.SD_IT_TY is null)";
             }
             strSql += " ORDER BY HC_IS_IS_OR ASC";
-            strResult = DBHelper.QueryToDataSet(StrConString, strSql, SrDs, "ICISO");
+            DBHelper.QueryToDataSet(StrConString, strSql, SrDs, "ICISO");
             if (intTy == 1)
                 RadGridISO_O.DataSource = SrDs.Tables["ICISO"].DefaultView;
             else
@@ -727,15 +717,13 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         {
             string StrConString = DBHelper.ConnectString;
             string strSql = "";
-            string strResult = "";
             DataSet SrDs = new DataSet();
-            string KS_KY_KS_NO = "空";
-            KS_KY_KS_NO = KeySafe;
+            string KS_KY_KS_NO = KeySafe;
             try
             {
                 SrDs.Clear();
                 strSql = "SELECT SA_KS_KY.KS_KY_KS_NO , SA_KS_KY.KS_KY_NO , SA_LK_BO.LK_BO_DE  FROM SA_KS_KY,SA_LK_BO WHERE (SA_KS_KY.KS_KY_SE_KS Is Not Null) and SA_LK_BO.company_id='" + CompanyID + "' And SA_KS_KY.KS_KY_SE_KS = '" + KS_KY_KS_NO + "' And SA_LK_BO.LK_BO_NO_P = SA_KS_KY.KS_KY_KS_NO ORDER BY SA_KS_KY.KS_KY_KS_NO, SA_KS_KY.KS_KY_NO";
-                strResult = DBHelper.QueryToDataSet(StrConString, strSql, SrDs, "CrossKey");
+                DBHelper.QueryToDataSet(StrConString, strSql, SrDs, "CrossKey");
                 DGCrossKey.DataSource = SrDs.Tables["CrossKey"].DefaultView;
             }
             catch
@@ -823,7 +811,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         /// </summary>
         public void BindMakeSureIC_Iso(RadGrid RadGrid1, string strCompanyID, string strIcCo)
         {
-            string strResult = "";
             StringBuilder sqlStr = new StringBuilder();
             DataSet SrDs = new DataSet();
             sqlStr.Append(@" SELECT LK_IC_IS.IC_IS_PO_NO,LK_IC_IS.IC_IS_IC_NO,LK_IC_IS.IC_IS_CA_LB,LK_IC_IS.IS_PHONE,po.IS_PO_EQ,LK_IC_IS.IC_IS_SC,LU_SD_IC.LU_DESC IC_IS_SC_C,LK_IC_IS.IC_IS_ST,IS_PO_DE ,IC_IS_CD_NO,LK_IC_IS.IC_FR_ST,LK_IC_IS.IC_IS_ST,po.IS_PO_CU_ST,");
@@ -838,13 +825,12 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             sqlStr.Append("    WHERE po.IS_PO_NO_P=LK_IC_IS.IC_IS_PO_NO  AND po.DELETEFLAG=0 and po.COMPANY_ID='{0}'  AND LK_IC_IS.IC_IS_IC_NO='{1}' AND LK_IC_IS.DELETEFLAG=0 ".FormatWith(
                 strCompanyID, strIcCo));
             sqlStr.Append(" ORDER BY LK_IC_IS.IC_IS_OR ASC");
-            strResult = DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr.ToString(), SrDs, "ICISO");
+            DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr.ToString(), SrDs, "ICISO");
             RadGrid1.DataSource = SrDs.Tables["ICISO"].DefaultView;
         }
 
         public void BindResetIC_IS(RadGrid RadGrid1, string strCompanyID, string strIcCo)
         {
-            string strResult = "";
             StringBuilder sqlStr = new StringBuilder();
             DataSet SrDs = new DataSet();
             sqlStr.Append(@" SELECT LK_IC_IS.IC_IS_PO_NO,LK_IC_IS.IC_IS_IC_NO,LK_IC_IS.IC_IS_CA_LB,po.IS_PO_EQ,LK_IC_IS.IC_IS_SC,LU_SD_IC.LU_DESC IC_IS_SC_C,LK_IC_IS.IC_IS_ST,IS_PO_DE ,IC_IS_CD_NO,LK_IC_IS.IC_FR_ST,LK_IC_IS.IC_IS_ST,po.IS_PO_CU_ST,");
@@ -859,7 +845,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             sqlStr.Append("    WHERE po.IS_PO_NO_P=LK_IC_IS.IC_IS_PO_NO  AND po.DELETEFLAG=0 and po.COMPANY_ID='{0}'  AND LK_IC_IS.IC_IS_IC_NO='{1}' AND LK_IC_IS.DELETEFLAG=0 ".FormatWith(
                 strCompanyID, strIcCo));
             sqlStr.Append(" ORDER BY LK_IC_IS.IC_IS_OR ASC");
-            strResult = DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr.ToString(), SrDs, "ICISO");
+            DBHelper.QueryToDataSet(DBHelper.ConnectString, sqlStr.ToString(), SrDs, "ICISO");
             RadGrid1.DataSource = SrDs.Tables["ICISO"].DefaultView;
         }
 
@@ -881,12 +867,11 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         {
             string strConnectString = DBHelper.ConnectString;
             string strSql = "";
-            string strResult = "";
             DataSet SrDs = new DataSet();
             if (strIcCo == "") return;
 
             strSql = "SELECT SA_IS_PO.IS_PO_NO_P,SA_IS_PO.IS_PO_EQ,LU_SD_IC.LU_DESC IS_PO_CO_C,IS_PO_DE,LK_IC_IS.IC_IS_OR,SA_IS_PO.IS_PO_TY,LK_IC_IS.IC_IS_KY_NO from LK_IC_IS,( SA_IS_PO LEFT JOIN LU_SD_IC ON LU_SD_IC.LU_CODE=SA_IS_PO.IS_PO_CO)  WHERE SA_IS_PO.IS_PO_NO_P=LK_IC_IS.IC_IS_PO_NO AND SA_IS_PO.DELETEFLAG=0 AND SA_IS_PO.COMPANY_ID='{0}' AND LK_IC_IS.DELETEFLAG=0  AND LK_IC_IS.IC_IS_IC_NO='".FormatWith(LoginInfo.CompanyCode) + strDetailIC + "' ORDER BY IC_IS_OR ASC";
-            strResult = DBHelper.QueryToDataSet(strConnectString, strSql, SrDs, "IC_ISO");
+            DBHelper.QueryToDataSet(strConnectString, strSql, SrDs, "IC_ISO");
             dgDetail.DataSource = SrDs.Tables["IC_ISO"].DefaultView;
         }
         /// <summary>
@@ -905,11 +890,10 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         {
             string strConnectString = DBHelper.ConnectString;
             string strSql = "";
-            string strResult = "";
             DataSet SrDs = new DataSet();
             if (strKsCo == "") return;
             strSql = "SELECT KS_IS_PO_NO ,KS_IS_OR ,KS_IS_KY_NO ,IS_PO_DE ,IS_PO_TY ,KS_IS_SC ,LU_SD_IC.LU_DESC KS_IS_SC_C FROM LK_KS_IS, ( SA_IS_PO LEFT JOIN LU_SD_IC ON LU_SD_IC.LU_CODE=SA_IS_PO.IS_PO_CO AND LU_SD_IC.COMPANYID=SA_IS_PO.COMPANY_ID AND SA_IS_PO.DELETEFLAG=0 AND SA_IS_PO.COMPANY_ID='" + LoginInfo.CompanyCode + "') WHERE (LK_KS_IS.KS_IS_PO_NO = SA_IS_PO.IS_PO_NO_P) AND (KS_IS_KS_NO = '" + strKsCo + "') AND LK_KS_IS.Deleteflag='0' ORDER BY KS_IS_OR";
-            strResult = DBHelper.QueryToDataSet(strConnectString, strSql, SrDs, "KS_ISO");
+            DBHelper.QueryToDataSet(strConnectString, strSql, SrDs, "KS_ISO");
             dgDetail.DataSource = SrDs.Tables["KS_ISO"].DefaultView;
         }
         /// <summary>
@@ -918,7 +902,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         public void BindSearchIso_List(RadGrid dgMain, string strCompanyID, string stroder, string GetSQLWhere)
         {
             LU_SD_IC_Service _LU_SD_IC_Service_Temp = new LU_SD_IC_Service();
-            string strResult = string.Empty;
 
             StringBuilder sSBis = new StringBuilder();
             sSBis.Append("Select * from (select row_number() over(" + stroder + ")  Order_Num,SA_IS_PO.IS_PO_NO_P,is_po_cu_st,SA_IS_PO.IS_PO_DE,SA_IS_PO.IS_PO_CO,SA_IS_PO.IS_PO_TY,SA_IS_PO.IS_PO_ZY from SA_IS_PO left join  LU_SD_IT on SA_IS_PO.COMPANY_ID = LU_SD_IT.COMPANYID and SA_IS_PO.IS_PO_TY = LU_SD_IT.LU_CODE " + GetSQLWhere);
@@ -946,8 +929,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             #region [查询条件]
 
             OrderBy orderBy = OrderBy.FromString(dgMain.GetSortString() ?? "IS_PO_NO_P ASC");
-            Int32 Temp = 0;
-            var listtemp = _SA_IS_PO_Service.GetListWithOther(out Temp, where, where2, dgMain.CurrentPageIndex, dgMain.PageSize, orderBy);
+            Int32 intCount = 0;
+            var listtemp = _SA_IS_PO_Service.GetListWithOther(out intCount, where, where2, dgMain.CurrentPageIndex, dgMain.PageSize, orderBy);
 
             if (listtemp != null)
             {
@@ -963,7 +946,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
 
 
             dgMain.DataSource = list;
-            dgMain.VirtualItemCount = Temp;//为了实现分页
+            dgMain.VirtualItemCount = intCount;//为了实现分页
             dgMain.AllowCustomPaging = true; //这行是必须的
         }
 
@@ -1097,7 +1080,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (SqlException Sex)
             {
-                strResult = (GetGlobalResourceObject("IsoBindHelper.cs", "IsoBind_Error") as string) + Sex.Message.ToString() + (GetGlobalResourceObject("IsoBindHelper.cs", "IsoBind_Resource") as string) + Sex.Source.ToString();
+                strResult = (GetGlobalResourceObject("IsoBindHelper.cs", "IsoBind_Error") as string) + Sex.Message + (GetGlobalResourceObject("IsoBindHelper.cs", "IsoBind_Resource") as string) + Sex.Source.ToString();
             }
             return strResult;
         }
@@ -1135,7 +1118,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
 
             C_USER_Service service = new C_USER_Service();
-            var datas = service.GetListBySQL<ICListByEq>(sql.ToString());
+            var datas = service.GetListBySQL<ICListByEq>(sql);
             return datas.Distinct().ToList();
         }
         public class ICListByEq
