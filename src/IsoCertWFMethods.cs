@@ -29,20 +29,20 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         public string PE_CheckToCanToFinish(string IC_Code, string PE_Code)
         {
             string strErr = "";
-            var SA_WO_SD_One = ((ServiceCore<SA_WO_SD>)Extensions.SC<SA_WO_SD_Service>.I).GetOne(o => o.WO_SD_NO_P == PE_Code);
+            var SA_WO_SD_One = Extensions.SC<SA_WO_SD_Service>.I.GetOne(o => o.WO_SD_NO_P == PE_Code);
             if (SA_WO_SD_One != null)
             {
                 List<string> listST = BrateRex.Qx.Together.Helper.LD_IC_PE_ST_XK(SA_WO_SD_One.COMPANY_ID);
                 // The row passed in is excluded, so only the other work permits under the same
                 // certificate, in the configured states, are listed. ST_NO is compared as text
                 // because the config holds strings, and + "" turns a null into "".
-                IList<SA_WO_SD> l = ((ServiceCore<SA_WO_SD>)Extensions.SC<SA_WO_SD_Service>.I).GetList(o => o.WO_SD_IC == SA_WO_SD_One.WO_SD_IC && listST.Contains(o.WO_SD_ST_NO + "") && o.WO_SD_NO_P != SA_WO_SD_One.WO_SD_NO_P);
+                IList<SA_WO_SD> listPE = Extensions.SC<SA_WO_SD_Service>.I.GetList(o => o.WO_SD_IC == SA_WO_SD_One.WO_SD_IC && listST.Contains(o.WO_SD_ST_NO + "") && o.WO_SD_NO_P != SA_WO_SD_One.WO_SD_NO_P);
                 // The message is the IsoWF_PE text, then each blocking permit number followed by a
                 // comma, then the IsoWF_PEWork text.
-                if (l.Count() > 0)
+                if (listPE.Count() > 0)
                 {
                     strErr = GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_PE") as string;
-                    foreach (SA_WO_SD c in l)
+                    foreach (SA_WO_SD c in listPE)
                     {
                         strErr += c.WO_SD_NO_P + ",";
                     }
@@ -59,12 +59,11 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         public void UpdateEqAndIsoStAfterIsoCertComplete(string BusinessID, string CompanyID)
         {
             var strErr = string.Empty;
-            List<string> IS_PO = new List<string>();
             try
             {
                 LK_IC_IS_Service _ISO_Service = new LK_IC_IS_Service(CompanyID);
 
-                BrateRex.Qx.IsoCert.Service.SA_IS_PO_Service eqService = new BrateRex.Qx.IsoCert.Service.SA_IS_PO_Service();
+                BrateRex.Qx.IsoCert.Service.SA_IS_PO_Service _SA_IS_PO_Service = new BrateRex.Qx.IsoCert.Service.SA_IS_PO_Service();
                 BrateRex.Qx.Module.Common.Service.CM_EQ_MA_Service cmEQService = new Module.Common.Service.CM_EQ_MA_Service();
                 BrateRex.Qx.OperTicket.HelperInfo.OPHelper op = new BrateRex.Qx.OperTicket.HelperInfo.OPHelper();
                 // DELETEFLAG == 0 restricts this to points that are not deleted. If the
@@ -75,17 +74,17 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     var listISONO = list.Select(o => o.IC_IS_PO_NO).ToArray();
                     // The point master rows for all numbers are loaded in one call and then
                     // matched in memory by number and company.
-                    var _isoList = eqService.GetList(listISONO, CompanyID);
+                    var _isoList = _SA_IS_PO_Service.GetList(listISONO, CompanyID);
                     foreach (var a in list)
                     {
                         string strIso = a.IC_IS_PO_NO;
                         string strIsoStatus = a.IC_IS_ST;
                         if (!string.IsNullOrEmpty(strIso))
                         {
-                            var json = _isoList.Where(a1 => a1.IS_PO_NO_P == strIso && a1.COMPANY_ID == CompanyID).FirstOrDefault();
-                            if (json != null)
+                            var _IS_PO_One = _isoList.Where(a1 => a1.IS_PO_NO_P == strIso && a1.COMPANY_ID == CompanyID).FirstOrDefault();
+                            if (_IS_PO_One != null)
                             {
-                                string strEq = json.IS_PO_EQ;
+                                string strEq = _IS_PO_One.IS_PO_EQ;
                                 if (!string.IsNullOrEmpty(strEq))
                                 {
                                     var Eq = cmEQService.GetOne(a1 => a1.EQ_MA_NO_P == strEq && a1.COMPANY_ID == CompanyID);
@@ -161,7 +160,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                strErr = ex.Message.ToString();
+                strErr = ex.Message;
             }
             return strErr;
         }
@@ -235,10 +234,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         public string ICStatusToApp(string entityId, string businessId, string CompanyID, string Account)
         {
             string strErr = string.Empty;
-            string IC_NO = string.Empty;
             string strKsCo = string.Empty;
             SA_SA_IC SA_SA_IC_One = new SA_SA_IC();
-            IC_NO = businessId;
             // Only a lookup exception stops the flow here. A missing certificate or an empty key
             // safe still returns "".
             strErr = GetKsOnIC(businessId, out strKsCo, out SA_SA_IC_One);
@@ -249,9 +246,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         public string ICStatusToAppAfter(string entityId, string businessId)
         {
             string strErr = string.Empty;
-            string IC_NO = string.Empty;
             string strKS = string.Empty;
-            IC_NO = businessId;
             SA_SA_IC _SA_SA_IC_One = new SA_SA_IC();
             strErr = GetKsOnIC(businessId, out strKS, out _SA_SA_IC_One);
             // When the certificate is not found, the company falls back to the logged-in user's
@@ -275,10 +270,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             string strErr = string.Empty;
             string strIcCo = string.Empty;
             string strKsCo = string.Empty;
-            string strID = string.Empty;
             string strCompanyID = string.Empty;
             strIcCo = businessId;
-            strID = Account;
             SA_SA_IC _SA_SA_IC_One = new SA_SA_IC();
             strErr = GetKsOnIC(strIcCo, out strKsCo, out _SA_SA_IC_One);
             strCompanyID = _SA_SA_IC_One == null ? Extensions.LoginInfo.CompanyCode : _SA_SA_IC_One.COMPANY_ID;
@@ -328,7 +321,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                         strErr = clsIc.CopyEqToKs(strKsCo, strIcCo, strCompanyID);//获取设备名称 器具名
                         if (!string.IsNullOrEmpty(strErr)) { return strErr; }
                         //IC_NO_1为空则检查KY是否已被领取
-                        if (!string.IsNullOrEmpty(strErr)) { return strErr; }
                         BrateRex.Qx.IsoCert.Service.SA_KS_KY_Service ks_ky_service = new BrateRex.Qx.IsoCert.Service.SA_KS_KY_Service();
                         // Any key in this safe that still has KS_KY_LK == 0 blocks the step. The
                         // message carries the safe number.
@@ -370,8 +362,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             String strErr = "";
             SA_IS_PO_Service sa_is_po_service = new SA_IS_PO_Service();
             LK_IC_IS_Service lK_IC_IS_Service = new LK_IC_IS_Service(companyId);
-            var dt = lK_IC_IS_Service.GetList(o => o.IC_IS_IC_NO == businessId);
-            var IS_PO_NO_list = dt.Select(o => o.IC_IS_PO_NO).Distinct().ToArray();
+            var listIS = lK_IC_IS_Service.GetList(o => o.IC_IS_IC_NO == businessId);
+            var IS_PO_NO_list = listIS.Select(o => o.IC_IS_PO_NO).Distinct().ToArray();
             var SA_IS_PO_List = sa_is_po_service.GetList(IS_PO_NO_list, companyId);
             //检查范围：生产设备停复役标识为null和空字符
             string czs_id = ConfigurationManager.AppSettings["CZS_ID"];
@@ -400,7 +392,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             // Only points whose C_NO starts with the configured prefix are checked here. When the
             // setting is missing or empty, this list stays empty and the method returns no
             // message.
-            var iLK = dt.Where(o => IS_PO_C_NO_list.Contains(o.IC_IS_PO_NO));
+            var iLK = listIS.Where(o => IS_PO_C_NO_list.Contains(o.IC_IS_PO_NO));
             foreach (LK_IC_IS item in iLK)
             {
                 // Unlike CK_IC_IS_ST, a missing IC_FR_ST is reported for every selected point,
@@ -424,11 +416,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         {
             string strErr = string.Empty;
             string strIcCo = string.Empty;
-            string strKsCo = string.Empty;
-            string strID = string.Empty;
-            string strCompanyID = string.Empty;
             strIcCo = businessId;
-            strID = Account;
             SA_SA_IC _SA_SA_IC_One = new SA_SA_IC();
             _SA_SA_IC_One = SC<SA_SA_IC_Service>.I.GetOne(o => o.SA_IC_NO_P == strIcCo);
             if (_SA_SA_IC_One != null)
@@ -449,7 +437,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         {
             string strErr = string.Empty;
             string strIcCo = string.Empty;
-            string strKsCo = string.Empty;
             strIcCo = businessId;
             SA_SA_IC _SA_SA_IC_One = new SA_SA_IC();
             _SA_SA_IC_One = SC<SA_SA_IC_Service>.I.GetOne(o => o.SA_IC_NO_P == strIcCo);
@@ -564,9 +551,9 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     // Points are joined to equipment by SC code, so one equipment row shared by
                     // several points on this certificate yields one message per point. GetDXName
                     // runs a lookup for each joined row.
-                    var list_PO_NO = cmService.GetList(o=>ic_is_sc_list.Contains(o.EQ_MA_NO_P));
+                    var listEQ = cmService.GetList(o=>ic_is_sc_list.Contains(o.EQ_MA_NO_P));
                     var lc_IS_list = _ICService.GetList(o => o.IC_IS_IC_NO == businessId);
-                    var list_PO_List = list_PO_NO.Join(lc_IS_list, o => o.EQ_MA_NO_P, k => k.IC_IS_SC, (o, k) => new { ls = o, lc = k }).Where(a => true).Select(a => new { a.ls.EQ_MA_EL_ST, a.lc.IC_IS_OR, a.lc.IC_IS_PO_NO, a.lc.IC_IS_DE,IC_IS_SC_DE= GetDXName(a.lc.IC_IS_SC, strCompanyID) }).ToList();
+                    var list_PO_List = listEQ.Join(lc_IS_list, o => o.EQ_MA_NO_P, k => k.IC_IS_SC, (o, k) => new { ls = o, lc = k }).Select(a => new { a.ls.EQ_MA_EL_ST, a.lc.IC_IS_OR, a.lc.IC_IS_PO_NO, a.lc.IC_IS_DE,IC_IS_SC_DE= GetDXName(a.lc.IC_IS_SC, strCompanyID) }).ToList();
 
                     var strSTState = BrateRex.Qx.Together.Helper.PE_Config_Cancel(strCompanyID, "Reign");
                     foreach (var t in list_PO_List)
@@ -616,9 +603,9 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     var lu_sd_it = SC<LU_SD_IT_Service>.I.GetList(o => o.COMPANYID == strCompanyID && o.SD_IT_TY == 1 && o.DX_IT_TY == 2).Select(o => o.LU_CODE);
                     var listIC = _ICService.GetList(o => o.IC_IS_IC_NO == businessId && lu_sd_it.Contains(o.IC_IS_TY));
                     var _LK_IC_IS_list = listIC.Select(o => o.IC_IS_SC);
-                    var list_PO_NO = cmService.GetList(o => _LK_IC_IS_list.Contains(o.EQ_MA_NO_P));
+                    var listEQ = cmService.GetList(o => _LK_IC_IS_list.Contains(o.EQ_MA_NO_P));
                     var lc_IS_list = _ICService.GetList(o => o.IC_IS_IC_NO == businessId);
-                    var list_PO_List = list_PO_NO.Join(lc_IS_list, o => o.EQ_MA_NO_P, k => k.IC_IS_SC, (o, k) => new { ls = o, lc = k }).Where(a => true).Select(a => new { a.ls.EQ_MA_EL_ST, a.lc.IC_IS_OR, a.lc.IC_IS_PO_NO, a.lc.IC_IS_DE, IC_IS_SC_DE = GetDXName(a.lc.IC_IS_SC, strCompanyID) }).ToList();
+                    var list_PO_List = listEQ.Join(lc_IS_list, o => o.EQ_MA_NO_P, k => k.IC_IS_SC, (o, k) => new { ls = o, lc = k }).Select(a => new { a.ls.EQ_MA_EL_ST, a.lc.IC_IS_OR, a.lc.IC_IS_PO_NO, a.lc.IC_IS_DE, IC_IS_SC_DE = GetDXName(a.lc.IC_IS_SC, strCompanyID) }).ToList();
                       
                     // The expected state here is the configured "GW_Take" value, not "Reign".
                     // Every selected type-2 point whose equipment differs from it is reported.
@@ -656,7 +643,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     var listEQPOInfo = SC<SA_IS_PO_Service>.I.GetList(o => listEQ_NO.Contains(o.IS_PO_NO_P));
                     var strSTState =  BrateRex.Qx.Together.Helper.PE_Config_Cancel(strCompanyID, "IC_Hanging_State");
                     var strSTStateGJ =  BrateRex.Qx.Together.Helper.PE_Config_Cancel(strCompanyID, "IC_GuaJie_State");
-                    var delEQPOInfoList = new List<SA_IS_PO>();
+                    var updEQPOInfoList = new List<SA_IS_PO>();
                     foreach (SA_IS_PO_ tmpPOInfo in listEQPOInfo)
                     {
                         // A point already in the IC_GuaJie_State is reported and not changed. One
@@ -672,12 +659,12 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                             // set. A null result would throw and end up in the catch.
                             SA_IS_PO ent = SC<SA_IS_PO_Service>.I.GetOne(tmpPOInfo.IS_PO_NO_P, strCompanyID);
                             ent.SA_US_ST = strSTState;
-                            delEQPOInfoList.Add(ent);
+                            updEQPOInfoList.Add(ent);
                         }
                     }
                     if (string.IsNullOrEmpty(strErr))
                     {
-                        SC<SA_IS_PO_Service>.I.Update(delEQPOInfoList);
+                        SC<SA_IS_PO_Service>.I.Update(updEQPOInfoList);
                     }
                 }
                 return strErr;
@@ -702,7 +689,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     var lIcIs = _ICService.GetAllIsoWithIC(businessId, strCompanyID);
                     var sa_lu_it = SC<LU_SD_IT_Service>.I.GetOne(o => o.COMPANYID == strCompanyID && o.SD_IT_TY == 1 && o.DX_IT_TY == 1);
                     var listEQ_NO = lIcIs.Where(ls => ls.IC_IS_TY == sa_lu_it.LU_CODE).Select(ls => new { ls.IC_IS_PO_NO }).ToList().Select(O => O.IC_IS_PO_NO);
-                    var delEQPOInfoList = new List<SA_IS_PO>();
                     var listEQPOInfo = SC<SA_IS_PO_Service>.I.GetList(o => listEQ_NO.Contains(o.IS_PO_NO_P));
                     foreach (SA_IS_PO_ tmpPOInfo in listEQPOInfo)
                     {
@@ -814,10 +800,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             string strErr = string.Empty;
             string strIcCo = string.Empty;
             string strKsCo = string.Empty;
-            string strID = string.Empty;
             string strCompanyID = string.Empty;
             strIcCo = businessId;
-            strID = Account;
             SA_SA_IC _SA_SA_IC_One = new SA_SA_IC();
             strErr = GetKsOnIC(strIcCo, out strKsCo, out _SA_SA_IC_One);
             strCompanyID = _SA_SA_IC_One == null ? Extensions.LoginInfo.CompanyCode : _SA_SA_IC_One.COMPANY_ID;
@@ -867,11 +851,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         {
             string strErr = string.Empty;
             string strIcCo = string.Empty;
-            string strKsCo = string.Empty;
-            string strID = string.Empty;
             string strCompanyID = string.Empty;
             strIcCo = businessId;
-            strID = Account;
             // The permits are filtered by the certificate's company, or the signed-in company
             // when the certificate is not found.
             SA_SA_IC _SA_SA_IC_One = _SA_SA_IC_Service.GetOne(a => a.SA_IC_NO_P == strIcCo);
@@ -908,11 +889,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         {
             string strErr = string.Empty;
             string strIcCo = string.Empty;
-            string strKsCo = string.Empty;
-            string strID = string.Empty;
             string strCompanyID = string.Empty;
             strIcCo = businessId;
-            strID = Account;
             // The company is found the same way as in the _DL variant.
             SA_SA_IC _SA_SA_IC_One = _SA_SA_IC_Service.GetOne(a => a.SA_IC_NO_P == strIcCo);
             strCompanyID = _SA_SA_IC_One == null ? Extensions.LoginInfo.CompanyCode : _SA_SA_IC_One.COMPANY_ID;
@@ -951,9 +929,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             string strErr = string.Empty;
             string strIcCo = string.Empty;
             string strKsCo = string.Empty;
-            string strID = string.Empty;
             strIcCo = businessId;
-            strID = Account;
             SA_SA_IC _SA_SA_IC_One = new SA_SA_IC();
             strErr = GetKsOnIC(strIcCo, out strKsCo, out _SA_SA_IC_One);
             if (!string.IsNullOrEmpty(strErr)) { return strErr; }
@@ -1082,7 +1058,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                strErr = ex.Message.ToString();
+                strErr = ex.Message;
                 return strErr;
             }
             return strErr;
@@ -1130,7 +1106,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             catch (Exception ex)
             {
                
-                return strErr = ex.Message.ToString();
+                return strErr = ex.Message;
                 
             }
 
@@ -1160,7 +1136,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                return strErr = ex.Message.ToString();
+                return strErr = ex.Message;
             }
             return strErr;
         }
@@ -1186,7 +1162,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                return strErr = ex.Message.ToString();
+                return strErr = ex.Message;
             }
             return strErr;
 
@@ -1217,7 +1193,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                strErr = ex.Message.ToString();
+                strErr = ex.Message;
                 return strErr;
             }
             return strErr;
@@ -1352,7 +1328,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                return strErr = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_LockError") as string).FormatWith(ex.Message.ToString());
+                return strErr = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_LockError") as string).FormatWith(ex.Message);
             }
         }
 
@@ -1394,7 +1370,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                return msg = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_ErrorCheckOp") as string).FormatWith(ex.Message.ToString());
+                return msg = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_ErrorCheckOp") as string).FormatWith(ex.Message);
             }
             return msg;
         }
@@ -1419,7 +1395,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                return strErr = ex.Message.ToString();
+                return strErr = ex.Message;
             }
             return strErr;
 
@@ -1456,7 +1432,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                return strErr = ex.Message.ToString();
+                return strErr = ex.Message;
             }
             return strErr;
 
@@ -1472,13 +1448,13 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             string strErr = string.Empty;
             try
             {
-                SA_SA_IC _shebei_SA_IC = _SA_SA_IC_Service.GetOne(a => a.SA_IC_NO_P == strIC);
-                if (_shebei_SA_IC != null)
+                SA_SA_IC _ic_One = _SA_SA_IC_Service.GetOne(a => a.SA_IC_NO_P == strIC);
+                if (_ic_One != null)
                 {
                     List<string> _sa_ic_list = BrateRex.Qx.Together.Helper.getConfig_ST(strCompanyID, "IC_TypeByRGBHNull");
-                    if (_sa_ic_list.Contains(_shebei_SA_IC.SA_IC_TY))
+                    if (_sa_ic_list.Contains(_ic_One.SA_IC_TY))
                     {
-                        if (string.IsNullOrEmpty(_shebei_SA_IC.SA_IC_RGBH))
+                        if (string.IsNullOrEmpty(_ic_One.SA_IC_RGBH))
                         {
                             strErr = "需要退出热工保护或自动装置名称不能为空！";
                         }
@@ -1487,7 +1463,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                return strErr = ex.Message.ToString();
+                return strErr = ex.Message;
             }
             return strErr;
         }
@@ -1505,8 +1481,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             try
             {
 
-                SA_SA_IC IC_NO = _SA_SA_IC_Service.GetOne(a => a.SA_IC_NO_P.Equals(strIC) && a.COMPANY_ID == strCompanyID);
-                if (IC_NO == null)
+                SA_SA_IC _ic_One = _SA_SA_IC_Service.GetOne(a => a.SA_IC_NO_P.Equals(strIC) && a.COMPANY_ID == strCompanyID);
+                if (_ic_One == null)
                 {
                     return strErr = GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_ICNoEmpty") as string;
                 }
@@ -1535,14 +1511,14 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                             // if another certificate in a listed status also uses the same point
                             // and code. Otherwise the loop stops with an error, and equipment
                             // earlier in the loop may already have been sent the command.
-                            IList<LK_IC_IS> exist_ko_ga = _ISO_Service.GetList(o => o.IC_IS_IC_NO != strIC && o.IC_IS_PO_NO == IS_NO.IC_IS_PO_NO && o.IC_IS_SC == item.EQ_MA_NO_P && o.DELETEFLAG == 0);
+                            IList<LK_IC_IS> listOtherIS = _ISO_Service.GetList(o => o.IC_IS_IC_NO != strIC && o.IC_IS_PO_NO == IS_NO.IC_IS_PO_NO && o.IC_IS_SC == item.EQ_MA_NO_P && o.DELETEFLAG == 0);
                             //根据接地线类型的隔离点是否被其他工作票中的隔离点占用来判断是否释放地线
                             List<string> st_list = BrateRex.Qx.Together.Helper.getConfig_ST(BrateRex.Qx.Extensions.LoginInfo.CompanyCode, "IC_CheckEQReign_Staus");
                             // This loads every certificate in the listed statuses, not only those
-                            // in exist_ko_ga.
+                            // in listOtherIS.
                             IList<SA_SA_IC> sa_sa_ic_list = SC<SA_SA_IC_Service>.I.GetList(o => st_list.Contains(o.SA_IC_ST.ToString()));
                             var sa_sa_ic = sa_sa_ic_list.Select(o => o.SA_IC_NO_P);
-                            var st = exist_ko_ga.Where(o => sa_sa_ic.Contains(o.IC_IS_IC_NO));
+                            var st = listOtherIS.Where(o => sa_sa_ic.Contains(o.IC_IS_IC_NO));
                             if (st.Count() == 0)
                             {
                                 return strErr = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_GroundWire") as string) + item.EQ_MA_DE + (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_OtherWorkUse") as string);
@@ -1561,14 +1537,14 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
 
                     if (iResult == 1)//关闭接地线成功
                     {
-                        SC<BrateRex.Qx.GroundWire.Service.DX_USE_LOG_Service>.I.WriteUseLog(BrateRex.Qx.Extensions.LoginInfo.UserId, strCompanyID, IS_NO.IC_IS_PO_NO, IS_NO.IC_IS_SC, item.EQ_MA_NO_P, item.EQ_MA_DE, strOPDesc, string.Empty, strPE, IC_NO.SA_IC_SC, strIC);
+                        SC<BrateRex.Qx.GroundWire.Service.DX_USE_LOG_Service>.I.WriteUseLog(BrateRex.Qx.Extensions.LoginInfo.UserId, strCompanyID, IS_NO.IC_IS_PO_NO, IS_NO.IC_IS_SC, item.EQ_MA_NO_P, item.EQ_MA_DE, strOPDesc, string.Empty, strPE, _ic_One.SA_IC_SC, strIC);
                     }
                 }
                 return strErr;
             }
             catch (Exception ex)
             {
-                return strErr = ex.Message.ToString();
+                return strErr = ex.Message;
             }
 
         }
@@ -1600,7 +1576,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     // A key counts as taken only when the other certificate is in the status list
                     // configured as OP_Phone_ICWC. The first conflict ends the check, and its
                     // message names every such certificate.
-                    var b = _SA_SA_IC_Service.GetList(a => a.COMPANY_ID == strCompanyID && listIC.Contains(a.SA_IC_NO_P)
+                    var listRunIC = _SA_SA_IC_Service.GetList(a => a.COMPANY_ID == strCompanyID && listIC.Contains(a.SA_IC_NO_P)
                          && a.SA_IC_ST != null && IC_ST_List.Contains(a.SA_IC_ST.ToString()));
                     foreach (var item in _iQuery)
                     {
@@ -1608,7 +1584,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                         var ic_list = _iQuery_1.Where(A => A.IC_IS_KY_NO.Equals(strKY_NO)).Select(a => a.IC_IS_IC_NO).Distinct();
                         if (ic_list.Count() > 0)
                         {
-                            var lc = b.Where(A => ic_list.Contains(A.SA_IC_NO_P)).Select(a => a.SA_IC_NO_P).Distinct();
+                            var lc = listRunIC.Where(A => ic_list.Contains(A.SA_IC_NO_P)).Select(a => a.SA_IC_NO_P).Distinct();
                             if (lc.Count() > 0)
                             {
                                 strErr = (GetGlobalResourceObject("IsoCertWFMethods.cs", "IsoWF_KeyNoUsed") as string).FormatWith(item.IC_IS_OR, item.IC_IS_PO_NO, strKY_NO, string.Join(",", lc));
@@ -1646,7 +1622,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             }
             catch (Exception ex)
             {
-                strErr = ex.Message.ToString();
+                strErr = ex.Message;
             }
             return strErr;
         }
@@ -1656,12 +1632,12 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             string strErr = string.Empty;
             try
             {
-                SA_SA_IC _shebei_SA_IC = _SA_SA_IC_Service.GetOne(a => a.SA_IC_NO_P == strIC);
-                if (_shebei_SA_IC != null)
+                SA_SA_IC _ic_One = _SA_SA_IC_Service.GetOne(a => a.SA_IC_NO_P == strIC);
+                if (_ic_One != null)
                 {
                     // The message is raised only when the certificate exists and its planned hours
                     // are null. A zero value passes.
-                    if (!_shebei_SA_IC.SA_IC_PL_WK.HasValue)
+                    if (!_ic_One.SA_IC_PL_WK.HasValue)
                     {
                         strErr = "计划工时（小时）为空!";
                     }
@@ -1670,7 +1646,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             catch (Exception ex)
             {
 
-                return strErr = ex.Message.ToString();
+                return strErr = ex.Message;
             }
 
             return strErr;
