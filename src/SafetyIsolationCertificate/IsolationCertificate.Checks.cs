@@ -47,12 +47,10 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 // means no conflict.
                 if (null != lkIsList && null != lkIsList.FirstOrDefault())
                 {
-                    string strIsoSc_Self = string.Empty;
-                    strIsoSc_Self = strIsoSc;
                     // This returns true only when another certificate links the same object with a
                     // non-null IC_IS_SC that differs from the caller's strIsoSc. A match means the
                     // object is held by more than one certificate.
-                    var lkIs = lkIsList.FirstOrDefault(a => a.IC_IS_IC_NO != strIcCo && a.IC_IS_SC != null && a.IC_IS_SC != strIsoSc_Self);
+                    var lkIs = lkIsList.FirstOrDefault(a => a.IC_IS_IC_NO != strIcCo && a.IC_IS_SC != null && a.IC_IS_SC != strIsoSc);
                     if (null != lkIs)
                     {
                         return blResult = true;
@@ -63,7 +61,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             {
                 // A failure also returns false, so callers must check strErr to tell an error
                 // apart from "no conflict".
-                strErr = exp.Message.ToString();
+                strErr = exp.Message;
                 return false;
             }
 
@@ -289,7 +287,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception exp)
             {
-                return strErr = exp.Message.ToString();
+                return strErr = exp.Message;
             }
 
             return strErr ;
@@ -307,7 +305,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
         {
 
 
-            LK_IC_IS_Service lkIcIsService = new LK_IC_IS_Service(strCompanyID);
             SA_SA_IC_Service saicService = new SA_SA_IC_Service();
 
            
@@ -386,7 +383,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
         /// <returns>Lo</returns>
         public string GetIcOfEqLo(string strIcCo, string strCompanyID)
         {
-            string strResult = string.Empty;
             string strLo = string.Empty;
             string strEqNo = string.Empty;
             string strRaCo = string.Empty;
@@ -562,7 +558,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     if (blIsLike)
                     {
                         //措施内容
-                        string strMONum = luMoTy.MO_EN_DE;
+                        string strMO_DE = luMoTy.MO_EN_DE;
                         //措施类型
                         string strMO_TY_ID = luMoTy.MO_TY_ID;
 
@@ -570,20 +566,20 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         var cMemoComById = cMemoService.GetOne(c => c.COMPANYID == strCompanyID && c.MO_TY_EN == strEntity && c.MO_EN_ID == strIcCo && c.MO_TY_ID == strMO_TY_ID);
                         if (null == cMemoComById)
                         {
-                            int intMON0 = 0;
+                            int intMO_MO_ID = 0;
                             var lstMO = cMemoService.GetList();
                             if (lstMO != null && lstMO.FirstOrDefault() != null)
                             {
                                 // The next id is the highest MO_MO_ID across all memos plus one,
                                 // or 0 when none exist. For example, a highest id of 41 gives 42.
-                                intMON0 = lstMO.Max(a => a.MO_MO_ID) + 1;
+                                intMO_MO_ID = lstMO.Max(a => a.MO_MO_ID) + 1;
                             }
                             C_MEMO cMemo = new C_MEMO();
-                            cMemo.MO_MO_ID = intMON0;
+                            cMemo.MO_MO_ID = intMO_MO_ID;
                             cMemo.MO_TY_EN = strEntity; ;
                             cMemo.MO_EN_ID = strIcCo;
                             cMemo.MO_TY_ID = strMO_TY_ID; ;
-                            cMemo.MO_MO_DE = strMONum;
+                            cMemo.MO_MO_DE = strMO_DE;
                             cMemo.MO_RA_ID = strRaID;
                             cMemo.MO_RA_DT = DateTime.Now;
                             cMemo.COMPANYID = strCompanyID;
@@ -591,7 +587,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         }
                         else
                         {
-                            cMemoComById.MO_MO_DE = strMONum;
+                            cMemoComById.MO_MO_DE = strMO_DE;
                             // The existing record is passed back to Add with the new description.
                             cMemoService.Add(cMemoComById);
                         }
@@ -603,7 +599,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             {
                 // An error returns the exception message, so a non-empty result always means
                 // failure.
-                return strResult = ex.Message.ToString();
+                return strResult = ex.Message;
             }
 
 

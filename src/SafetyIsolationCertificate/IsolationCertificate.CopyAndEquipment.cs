@@ -33,31 +33,31 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
         public string GetCopyIC(string strIC_No, string ICCode, string strCompanyID)
         {
             string str_All = "";
-            var lis = new LK_IC_TP_IS_Service();
+            var tpIsoService = new LK_IC_TP_IS_Service();
             try
             {
-                var isser = new LK_IC_IS_Service(strCompanyID);
+                var icIsoService = new LK_IC_IS_Service(strCompanyID);
                 var listc = new List<LK_IC_TP_IS>();
-                var lsicis = from o in isser.GetList(o => o.IC_IS_IC_NO == ICCode, null, 10, null)
+                var lsicis = from o in icIsoService.GetList(o => o.IC_IS_IC_NO == ICCode, null, 10, null)
                              orderby o.IC_IS_OR
                              select o;
 
                 // Only rows that are not deleted count toward the highest existing order.
-                var lis_tp = from a in lis.GetList(a => a.IC_TP_IS_IC_NO == strIC_No && a.DELETEFLAG == 0, null, 10, null)
+                var lis_tp = from a in tpIsoService.GetList(a => a.IC_TP_IS_IC_NO == strIC_No && a.DELETEFLAG == 0, null, 10, null)
                              orderby a.IC_TP_IS_OR
                              select a;
                 var tp_lis = lis_tp.ToList();
 
-                int _order = 0;
+                int lastOrder = 0;
                 if (tp_lis.FirstOrDefault() != null)
                 {
                     // Max over a non-empty list can still be null when every order is null, and
                     // then numbering starts from 1. Existing orders 1 to 4 make the first copied
                     // row 5.
-                    int? num = tp_lis.Max(a => a.IC_TP_IS_OR);
-                    _order = num.HasValue ? int.Parse(num.ToString()) : 0;
+                    int? maxOrder = tp_lis.Max(a => a.IC_TP_IS_OR);
+                    lastOrder = maxOrder.HasValue ? maxOrder.Value : 0;
                 }
-                int order = _order + 1;
+                int order = lastOrder + 1;
 
                 // Rows are numbered one after another in source order. Whatever orders the source
                 // had are not kept.
@@ -79,7 +79,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 }
 
                 // All copied rows are saved in one call, after the loop has built the full list.
-                lis.Add(listc, true);
+                tpIsoService.Add(listc, true);
             }
             catch (Exception ex)
             {
@@ -103,13 +103,13 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             // The same max-plus-one rule as the copy method: an empty template or all-null orders
             // gives 1. The method always returns true.
             int iNO = 0;
-            var ltsitp = new LK_IC_TP_IS_Service();
-            IList<LK_IC_TP_IS> ltpis = ltsitp.GetList(a => a.IC_TP_IS_IC_NO == strIcCo && a.DELETEFLAG == 0, null,
+            var tpIsoService = new LK_IC_TP_IS_Service();
+            IList<LK_IC_TP_IS> ltpis = tpIsoService.GetList(a => a.IC_TP_IS_IC_NO == strIcCo && a.DELETEFLAG == 0, null,
                                                              10, null);
             if (ltpis.FirstOrDefault() != null)
             {
-                int? num = ltpis.Max(a => a.IC_TP_IS_OR);
-                iNO = num.HasValue ? int.Parse(num.ToString()) : 0;
+                int? maxOrder = ltpis.Max(a => a.IC_TP_IS_OR);
+                iNO = maxOrder.HasValue ? maxOrder.Value : 0;
             }
 
             iMaxOrder = iNO + 1;
@@ -126,12 +126,12 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
         private bool GetKs_IsoPointOrder(string strKsCo,ref int iMaxOrder)
         {
             int iNO = 0;
-            var ltsitp = new LK_KS_IS_Service();
-            IList<LK_KS_IS> ltKsIS = ltsitp.GetList(a => a.KS_IS_KS_NO == strKsCo && a.DELETEFLAG == 0, null, 10, null);
+            var ksIsoService = new LK_KS_IS_Service();
+            IList<LK_KS_IS> ltKsIS = ksIsoService.GetList(a => a.KS_IS_KS_NO == strKsCo && a.DELETEFLAG == 0, null, 10, null);
             if (ltKsIS.FirstOrDefault() != null)
             {
-                int? num = ltKsIS.Max(a => a.KS_IS_OR);
-                iNO = num.HasValue ? int.Parse(num.ToString()) : 0;
+                int? maxOrder = ltKsIS.Max(a => a.KS_IS_OR);
+                iNO = maxOrder.HasValue ? maxOrder.Value : 0;
             }
 
             iMaxOrder = iNO + 1;
@@ -159,7 +159,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     whereEqIS = whereEqIS.And(a => a.EQ_IS_EQ_NO == strEqCo);
                     whereEqIS = whereEqIS.And(a => a.DELETEFLAG == 0);
                     whereEqIS = whereEqIS.And(a => a.COMPANYID == strCompanyID);
-                    IList<LK_EQ_IS> ltTempEqIS = new List<LK_EQ_IS>();
                     ltEqIS = ltEqIsService.GetList(whereEqIS, null, 10, null).OrderBy(o => o.EQ_IS_ID).ToList();
                 }
                 catch
@@ -172,16 +171,16 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 if (ltEqIS.FirstOrDefault() != null)
                 {
                     var serviceIsoPo = new SA_IS_PO_Service();
-                    string PE_TL_NO = string.Empty;
+                    string strDefaultQF = string.Empty;
                     // A configured sign-off state for the company wins. The default state is used
                     // only when none is set.
                     string cfg_default_qf = BrateRex.Qx.Together.Helper.PE_Config_Cancel(strCompanyID, "PE_Check_QFState");
                     //获取发起人默认签发状态配置
                     if (!string.IsNullOrEmpty(cfg_default_qf))
                     {
-                        PE_TL_NO = cfg_default_qf;//配置签发状态
+                        strDefaultQF = cfg_default_qf;//配置签发状态
                     }
-                    else { PE_TL_NO = BrateRex.Qx.Together.Helper.GetDefaultQF(strCompanyID); }//获取签发状态
+                    else { strDefaultQF = BrateRex.Qx.Together.Helper.GetDefaultQF(strCompanyID); }//获取签发状态
 
                     var strArrayTemp = ltEqIS.Select(o => o.EQ_IS_PO_NO).ToArray();
                     IList<SA_IS_PO> lstIsoPointTemp = serviceIsoPo.GetList(strArrayTemp, strCompanyID);
@@ -214,7 +213,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                             modelIC_IS_Temp.IC_IS_PO_NO = strIC_IS_PO_NO;
                             modelIC_IS_Temp.IC_IS_SC = strSC;
                             modelIC_IS_Temp.SY_IB = strUserID;
-                            modelIC_IS_Temp.IC_IS_PO_QF = PE_TL_NO;
+                            modelIC_IS_Temp.IC_IS_PO_QF = strDefaultQF;
                             modelIC_IS_Temp.IC_IS_DE = strIC_IS_DE;
                             lstIC_IS_Temp.Add(modelIC_IS_Temp);
                         }
@@ -233,7 +232,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         modelIC_IS_Temp.IC_IS_PO_NO = "00UAA00WL001";
                         modelIC_IS_Temp.IC_IS_SC = objIsoPointModel.IS_PO_CO;
                         modelIC_IS_Temp.SY_IB = strUserID;
-                        modelIC_IS_Temp.IC_IS_PO_QF = PE_TL_NO;
+                        modelIC_IS_Temp.IC_IS_PO_QF = strDefaultQF;
                         modelIC_IS_Temp.IC_IS_DE = objIsoPointModel.IS_PO_DE;
                         lstIC_IS_Temp.Add(modelIC_IS_Temp);
                     }
@@ -303,10 +302,10 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         {
                             if (strList.Contains(objIsoPointModel.IS_PO_TY))
                             {
-                                var strCurJDTempModel = new BrateRex.Qx.IsoCert.Service.LK_IC_IS_Service(LoginInfo.CompanyCode).GetOne(o => o.IC_IS_PO_NO == strIsoCo && (o.IC_IS_LK == 0 || o.IC_IS_LK == -1));
-                                if (strCurJDTempModel != null)
+                                var curJDTempModel = new BrateRex.Qx.IsoCert.Service.LK_IC_IS_Service(LoginInfo.CompanyCode).GetOne(o => o.IC_IS_PO_NO == strIsoCo && (o.IC_IS_LK == 0 || o.IC_IS_LK == -1));
+                                if (curJDTempModel != null)
                                 {
-                                    sc = strCurJDTempModel.IC_IS_SC;
+                                    sc = curJDTempModel.IC_IS_SC;
                                 }
                                 else
                                 {
@@ -330,14 +329,12 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         int intMaxOr = 0;
                         // Reads the next order (max plus one) before any default points are
                         // shifted.
-                        bool blGetMaxOr = GetIc_IsoPointOrder(strIcCo, ref intMaxOr, strCompanyID);
+                        GetIc_IsoPointOrder(strIcCo, ref intMaxOr, strCompanyID);
                         string str_AddDefaultISO = BrateRex.Qx.Together.Helper.PE_Config_Cancel(LoginInfo.CompanyCode, "PE_AddDefaultISO");
                         if (!string.IsNullOrEmpty(str_AddDefaultISO))
                         {
                             var lis_DefaultISO = BrateRex.Qx.Together.Helper.PE_Check_FZ_ST(strCompanyID, "PE_DefaultISO");
 
-                            // num is computed but never read.
-                            int num = lis_DefaultISO.Count() - 1;
                             // Moves the next order back by the number of default points so they
                             // fit in front of the new row. With a next order of 8 and 3 default
                             // points, intMaxOr becomes 5 and the defaults that exist on this
@@ -435,7 +432,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                str_Error += ex.Message.ToString();
+                str_Error += ex.Message;
             }
 
             // The insert is logged only when no error text was produced and the measure was filled

@@ -95,7 +95,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             {
                 // The empty string means success; any non-empty result is the localized error
                 // prefix followed by the exception message.
-                result = (GetGlobalResourceObject("SafeyIsolationCertificate.cs", "SIC_ICMeasureError") as string) + ex.Message.ToString();
+                result = (GetGlobalResourceObject("SafeyIsolationCertificate.cs", "SIC_ICMeasureError") as string) + ex.Message;
             }
             return result;
         }
@@ -122,12 +122,12 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             {
                 // Each link row yields at most one assessment; missing assessments are skipped.
                 // The method returns null, not an empty list, if any lookup throws.
-                IList<LK_RA_IC> llist = _LK_RA_IC_Service.GetList(a => a.RA_IC_IC_NO == strIC);
-                if (llist.FirstOrDefault() != null)
+                IList<LK_RA_IC> lisRaIc = _LK_RA_IC_Service.GetList(a => a.RA_IC_IC_NO == strIC);
+                if (lisRaIc.FirstOrDefault() != null)
                 {
-                    foreach (LK_RA_IC ksLock in llist)
+                    foreach (LK_RA_IC raIc in lisRaIc)
                     {
-                        string strRa = ksLock.RA_IC_RA_NO;
+                        string strRa = raIc.RA_IC_RA_NO;
                         RA_RA_RA entiRA = _RA_RA_RA_Service.GetOne(a => a.RA_RA_NO_P == strRa);
 
                         if (entiRA != null)
@@ -242,7 +242,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 }
 
             }
-            catch (Exception ex) { strKY = null; return ex.Message.ToString(); }
+            catch (Exception ex) { strKY = null; return ex.Message; }
 
             return outPut;
         }
@@ -253,12 +253,12 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             SA_SA_IC_Service _SA_IC_Service = new SA_SA_IC_Service();
             LK_IC_IS_Service _LK_IC_IS_Service = new LK_IC_IS_Service(companyId);
 
-            IList<SA_KS_KY> llist = _SA_KS_KY_Service.GetList(a => a.KS_KY_SE_KS == strKS && a.DELETEFLAG == 0 && a.COMPANYID == companyId);
-            if (llist.FirstOrDefault() != null)
+            IList<SA_KS_KY> lisKsKy = _SA_KS_KY_Service.GetList(a => a.KS_KY_SE_KS == strKS && a.DELETEFLAG == 0 && a.COMPANYID == companyId);
+            if (lisKsKy.FirstOrDefault() != null)
             {
-                foreach (SA_KS_KY ssls in llist)
+                foreach (SA_KS_KY ksKy in lisKsKy)
                 {
-                    string strBe_Lock_KS = ssls.KS_KY_KS_NO;
+                    string strBe_Lock_KS = ksKy.KS_KY_KS_NO;
                     string strKY = string.Empty;
 
                     SA_SA_IC dr = _SA_IC_Service.GetOne(a => a.SA_IC_KS == strBe_Lock_KS && a.DELETEFLAG == 0);
@@ -275,14 +275,14 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
 
                     // Boxes that have boxes chained behind them are not added directly; their own
                     // key is skipped even if strKY was found above.
-                    IList<SA_KS_KY> lllist = _SA_KS_KY_Service.GetList(a => a.KS_KY_SE_KS == strBe_Lock_KS && a.DELETEFLAG == 0 && a.COMPANYID == companyId);
-                    if (lllist.FirstOrDefault() != null)
+                    IList<SA_KS_KY> lisChainedKsKy = _SA_KS_KY_Service.GetList(a => a.KS_KY_SE_KS == strBe_Lock_KS && a.DELETEFLAG == 0 && a.COMPANYID == companyId);
+                    if (lisChainedKsKy.FirstOrDefault() != null)
                     {
                         // The recursion follows chained boxes until a box has no further box
                         // locked into it, and only those terminal boxes add their keys. The result
                         // of the recursive call is discarded, and the method always returns an
                         // empty string, so callers must read keyList.
-                        string strKY_T = GetGL_Key(strISO, strBe_Lock_KS, ref keyList, companyId);
+                        GetGL_Key(strISO, strBe_Lock_KS, ref keyList, companyId);
                     }
                     else
                     {
@@ -309,7 +309,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
         public string SaveKeySafeToIC(string strKsCo, string strIcCo, SA_SA_IC _sa_sa_ic)
         {
             string outPut = string.Empty;
-            Together.Switch I = new Together.Switch();
+            Together.Switch sw = new Together.Switch();
             SA_KS_KY_Service _SA_KS_KY_Service = new SA_KS_KY_Service();
             SA_SA_IC_Service _SA_IC_Service = new SA_SA_IC_Service();
             SA_WO_SD_Service _SA_WO_SD_Service = Extensions.SC<SA_WO_SD_Service>.I;
@@ -329,7 +329,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 {
                     // Checks availability of the new box first, and any message returned aborts
                     // the save before anything is written.
-                    outPut = I.KeySafeToIcAva(strKsCo, strIcCo, strCompanyID);
+                    outPut = sw.KeySafeToIcAva(strKsCo, strIcCo, strCompanyID);
                     if (!string.IsNullOrEmpty(outPut))
                     {
                         return outPut;
@@ -339,13 +339,13 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 string strOldKs = _sa_sa_ic.SA_IC_KS;
                 if (!string.IsNullOrEmpty(strOldKs))
                 {
-                    IList<SA_KS_KY> l = _SA_KS_KY_Service.GetList(a => a.KS_KY_KS_NO == strOldKs && a.COMPANYID == strCompanyID);
+                    IList<SA_KS_KY> lisOldKsKy = _SA_KS_KY_Service.GetList(a => a.KS_KY_KS_NO == strOldKs && a.COMPANYID == strCompanyID);
 
-                    if (l != null)
+                    if (lisOldKsKy != null)
                     {
                         // The old box counts as occupied when any of its keys is locked into
                         // another box or tied to a permit, and then the reassignment is refused.
-                        SA_KS_KY _SA_KS_KY = l.FirstOrDefault(a => a.KS_KY_SE_KS != null || a.KS_KY_PE_NO != null);
+                        SA_KS_KY _SA_KS_KY = lisOldKsKy.FirstOrDefault(a => a.KS_KY_SE_KS != null || a.KS_KY_PE_NO != null);
                         if (_SA_KS_KY != null)
                         {
                             return outPut = string.Format(GetGlobalResourceObject("SafeyIsolationCertificate.cs", "SIC_SafetyOccupy") as string, strOldKs, strKsCo);//运行钥匙简【{0}】已被【{1}】占用
@@ -372,7 +372,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 {
                     if (!string.IsNullOrEmpty(strOldKs))
                     {
-                        outPut = I.ChangeKeySafeSt(strOldKs, strCompanyID);
+                        outPut = sw.ChangeKeySafeSt(strOldKs, strCompanyID);
                         if (!string.IsNullOrEmpty(outPut))
                         {
                             return outPut;
@@ -380,7 +380,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     }
                     if (!string.IsNullOrEmpty(strKsCo))
                     {
-                        outPut = I.ChangeKeySafeSt(strKsCo, strCompanyID);
+                        outPut = sw.ChangeKeySafeSt(strKsCo, strCompanyID);
                         if (!string.IsNullOrEmpty(outPut))
                         {
                             return outPut;
@@ -391,7 +391,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                return outPut = ex.Message.ToString();
+                return outPut = ex.Message;
             }
 
             return outPut;
@@ -405,21 +405,21 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 LK_IC_IS_Service _LK_IC_IS_Service = new LK_IC_IS_Service(strCompanyID);
                 SA_IS_PO_Service _SA_IS_PO_Service = new SA_IS_PO_Service();
                 
-                IList<LK_IC_IS> ol = _LK_IC_IS_Service.GetList(a => a.IC_IS_IC_NO == strIC && a.DELETEFLAG == 0);
+                IList<LK_IC_IS> lisLkIcIs = _LK_IC_IS_Service.GetList(a => a.IC_IS_IC_NO == strIC && a.DELETEFLAG == 0);
                // Returns an empty list when there are no links, and null on exception.
-               if (ol != null && ol.FirstOrDefault() != null)
+               if (lisLkIcIs != null && lisLkIcIs.FirstOrDefault() != null)
                 {
                     // Duplicate isolation point numbers are removed before the batch lookup. For
                     // each point found, only the first link row is returned, so a point appearing
                     // in several links is listed once.
-                    string[] arryIcIs = ol.Select(a => a.IC_IS_PO_NO).Distinct().ToArray();
+                    string[] arryIcIs = lisLkIcIs.Select(a => a.IC_IS_PO_NO).Distinct().ToArray();
                     IList<SA_IS_PO> list = _SA_IS_PO_Service.GetList(arryIcIs, strCompanyID);
                     if (list != null)
                     {
                         foreach (SA_IS_PO dr in list)
                         {
                             string strISO = dr.IS_PO_NO_P;
-                            LK_IC_IS o_lk = ol.FirstOrDefault(a => a.IC_IS_PO_NO == strISO);
+                            LK_IC_IS o_lk = lisLkIcIs.FirstOrDefault(a => a.IC_IS_PO_NO == strISO);
                             if (o_lk != null)
                             {
                                 outPut.Add(o_lk);

@@ -69,21 +69,21 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                             // than 0, 1 or 2 leaves both IDs unset before the save.
                             opOpTkDomain.OP_OP_ID = autoTool.GetRecNewID("Q_Root_OP_OP_TK", strCompanyID);
                             opOpTkDomain.OP_OP_TY = 0;
-                            opOpTkDomain.OP_ST_ID = int.Parse("1");
+                            opOpTkDomain.OP_ST_ID = 1;
                             break;
                         //停电票
                         case 1:
                             opOpTkDomain.OP_OP_ID = autoTool.GetRecNewID("Q_ST_OP_OP_TK", strCompanyID);
                             opOpTkDomain.OP_OP_YX_ID = autoTool.GetRecNewID("Q_ROOT_STOP", strCompanyID);
                             opOpTkDomain.OP_OP_TY = 1;
-                            opOpTkDomain.OP_ST_ID = int.Parse("1");
+                            opOpTkDomain.OP_ST_ID = 1;
                             break;
                         //工作票
                         case 2:
                             opOpTkDomain.OP_OP_ID = autoTool.GetRecNewID("Q_OT_OP_OP_TK", strCompanyID);
                             opOpTkDomain.OP_OP_YX_ID = autoTool.GetRecNewID("Q_ROOT_Tlask", strCompanyID);
                             opOpTkDomain.OP_OP_TY = 2;
-                            opOpTkDomain.OP_ST_ID = int.Parse("1");
+                            opOpTkDomain.OP_ST_ID = 1;
                             break;
                     }
                     //工作信息
@@ -199,11 +199,11 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                             // Unlike GetAddOP_OP_TK, typeid 0 sets no ID here.
                             intOP_TD_TY = 0;
                             opOpTkDomain.OP_OP_TY = 1;
-                            opOpTkDomain.OP_ST_ID = int.Parse("1");
+                            opOpTkDomain.OP_ST_ID = 1;
                             break;
                         case 2: opOpTkDomain.OP_OP_ID = autoTool.GetRecNewID("Q_Root_OP_OP_TK", strCompanyID);
                             opOpTkDomain.OP_OP_TY = 0;
-                            opOpTkDomain.OP_ST_ID = int.Parse("1");
+                            opOpTkDomain.OP_ST_ID = 1;
                             break;
                     }
                     //工作信息
@@ -295,7 +295,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     opOpTkDomain.OP_OP_ID = newOpId;
                     opOpTkDomain.OP_OP_YX_ID = autoTool.GetRecNewID("Q_ROOT_Tlask", strCompanyID);
                     opOpTkDomain.OP_OP_TY = 2;
-                    opOpTkDomain.OP_ST_ID = int.Parse("1");
+                    opOpTkDomain.OP_ST_ID = 1;
                     opOpTkDomain.OP_IC_NO = objDomain.OP_IC_NO;
                     opOpTkDomain.COMPANY_ID = strCompanyID;
                     opOpTkDomain.OP_TD_TY = 2;//0：根票 1：停电票 2：工作票
@@ -333,12 +333,11 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                         // table is empty; for example, a maximum of 41 gives 42. This is
                         // recomputed for each memo because every Add commits, so the next pass
                         // sees the row just inserted.
-                        var listMEMO = SC<C_MEMO_Service>.I.GetList(null);
+                        var listAllMemo = SC<C_MEMO_Service>.I.GetList(null);
                         int mo_mo_id = 0;
-                        if (listMEMO.Count > 0)
+                        if (listAllMemo.Count > 0)
                         {
-                            var intID = listMEMO.Max(c => Convert.ToInt32(c.MO_MO_ID));
-                            mo_mo_id = intID + 1;
+                            mo_mo_id = listAllMemo.Max(c => c.MO_MO_ID) + 1;
                         }
                         var cMemoDomain = new C_MEMO();
                         cMemoDomain.MO_MO_ID = mo_mo_id;
@@ -400,10 +399,10 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     // Grid rows are matched to stored commands by OP_IC_NO, so OP_IC_NO must be
                     // one of the grid's data keys. A missing key throws and ends the whole batch
                     // with an error message.
-                    string strIC_IS_IC_NO = item.GetDataKeyValue("OP_IC_NO").ToString();
+                    string strOP_IC_NO = item.GetDataKeyValue("OP_IC_NO").ToString();
                     string strIS_TY = string.Empty;
                     string strOPCMDCB = string.Empty;
-                    string strCMD_TY_ID = string.Empty;
+                    string strOP_CMD_TY = string.Empty;
                     #region 指令类型
                     RadComboBox ddlOPCMD_TyCB = (RadComboBox)item.FindControl("cmbIS_TY");
                     // A row lacking one of the combo boxes writes an empty string into that field,
@@ -416,7 +415,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     #endregion
                     #region 下达类型
                     RadComboBox ddlType_IDTyCB = (RadComboBox)item.FindControl("cmbType_ID");
-                    strCMD_TY_ID = ddlType_IDTyCB == null ? string.Empty : ddlType_IDTyCB.SelectedValue;
+                    strOP_CMD_TY = ddlType_IDTyCB == null ? string.Empty : ddlType_IDTyCB.SelectedValue;
                     #endregion
                     #endregion
                     // Every stored command of this ticket with the same isolation point number
@@ -424,11 +423,11 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     // twice, and the last row read wins.
                     foreach (var mydomain in allList)
                     {
-                        if (mydomain.OP_IC_NO == strIC_IS_IC_NO)
+                        if (mydomain.OP_IC_NO == strOP_IC_NO)
                         {
                             mydomain.CMD_TY_ID = strIS_TY;
                             mydomain.CMD_VB_ID = strOPCMDCB;
-                            mydomain.OP_CMD_TY = strCMD_TY_ID;
+                            mydomain.OP_CMD_TY = strOP_CMD_TY;
                             updateDomain.Add(mydomain);
                         }
                     }

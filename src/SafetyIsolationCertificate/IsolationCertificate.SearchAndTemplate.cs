@@ -91,11 +91,11 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 {
                     OPStates = optionsOPModel.STRVALUE;
                     //如果有需要作废的票则，取出这些票
-                    var icSAList = new OP_OP_TK_Service().GetList(o => OPStates.Contains(o.OP_ST_ID.ToString()) && o.COMPANY_ID == strCompanyID);
-                    if (icSAList != null && icSAList.Count > 0)
+                    var opTkList = new OP_OP_TK_Service().GetList(o => OPStates.Contains(o.OP_ST_ID.ToString()) && o.COMPANY_ID == strCompanyID);
+                    if (opTkList != null && opTkList.Count > 0)
                     {
                         //取出编号
-                        OPNoList = icSAList.Select(o => o.OP_OP_ID).ToList();
+                        OPNoList = opTkList.Select(o => o.OP_OP_ID).ToList();
                         
                         //取出隔离点数据
                         var isoList = new LK_OP_CMD_Service().GetList(o => o.EQ_MA_NO_P == strIsoCo && OPNoList.Contains(o.OP_OP_ID) && !string.IsNullOrEmpty(o.HA_EQ_ID));
@@ -137,7 +137,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                                             string strUserID, string strCompanyID, string strISO_DE, string strTLno)
         {
             string strResult = string.Empty;
-            string f_qx_IC_IS_PO_QF = string.Empty;
             string f_qx_LU_IS_PO_SC = string.Empty;
 
             try
@@ -165,10 +164,10 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         }
 
                         //获取片区注释符隔离点顺序号
-                        Int32 strItemNumber = 0;
+                        Int32 intItemNumber = 0;
                         // The returned flag is not checked. IC_IS_OR takes whatever value the call
-                        // leaves in strItemNumber, and that value starts at 0.
-                        bool falg = GetIc_IsoPointOrder(strIcCo, ref strItemNumber, strCompanyID);
+                        // leaves in intItemNumber, and that value starts at 0.
+                        GetIc_IsoPointOrder(strIcCo, ref intItemNumber, strCompanyID);
 
                         LK_IC_IS model_ic_is = new LK_IC_IS();
                         model_ic_is.IC_IS_LK = 0;
@@ -180,7 +179,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         model_ic_is.IC_IS_KY_IS = 0;
                         model_ic_is.DELETEFLAG = 0;
                         model_ic_is.CM_TIMESTAMP = 0;
-                        model_ic_is.IC_IS_OR = strItemNumber;
+                        model_ic_is.IC_IS_OR = intItemNumber;
                         model_ic_is.IC_IS_SC = f_qx_LU_IS_PO_SC;
                         model_ic_is.SY_IB = strUserID;
                         model_ic_is.SY_IS = DateTime.Now;
@@ -194,7 +193,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                strResult += ex.Message.ToString();
+                strResult += ex.Message;
             }
             return strResult;
         }
@@ -206,7 +205,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
         {
 
              string strResult = string.Empty;
-            string f_qx_IC_IS_PO_QF = string.Empty;
             string f_qx_LU_IS_PO_SC = string.Empty;
 
             try
@@ -234,8 +232,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         }
 
                         //获取片区注释符隔离点顺序号
-                        Int32 strItemNumber = 0;
-                        bool falg = GetIc_IsoPointOrder(strIcCo, ref strItemNumber, strCompanyID);
+                        Int32 intItemNumber = 0;
+                        GetIc_IsoPointOrder(strIcCo, ref intItemNumber, strCompanyID);
 
                         LK_IC_IS model_ic_is = new LK_IC_IS();
                         model_ic_is.IC_IS_LK = 0;
@@ -247,7 +245,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         model_ic_is.IC_IS_KY_IS = 0;
                         model_ic_is.DELETEFLAG = 0;
                         model_ic_is.CM_TIMESTAMP = 0;
-                        model_ic_is.IC_IS_OR = strItemNumber;
+                        model_ic_is.IC_IS_OR = intItemNumber;
                         model_ic_is.IC_IS_SC = f_qx_LU_IS_PO_SC;
                         model_ic_is.SY_IB = strUserID;
                         model_ic_is.SY_IS = DateTime.Now;
@@ -259,7 +257,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                strResult += ex.Message.ToString();
+                strResult += ex.Message;
             }
             return strResult;
         }
@@ -296,15 +294,15 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         }
 
                         //获取片区注释符隔离点顺序号
-                        Int32 strItemNumber = 0;
+                        Int32 intItemNumber = 0;
                         // The returned flag is not checked. The order value starts at 0 unless the
                         // call sets it.
-                        bool falg = GetIcTemplate_IsoOrder(strIcCo, ref strItemNumber);
+                        GetIcTemplate_IsoOrder(strIcCo, ref intItemNumber);
 
                         LK_IC_TP_IS model_ic_is = new LK_IC_TP_IS();
                         model_ic_is.IC_TP_IS_IC_NO = strIcCo;
                         model_ic_is.IC_TP_IS_PO_NO = strIsoCo;
-                        model_ic_is.IC_TP_IS_OR = strItemNumber;
+                        model_ic_is.IC_TP_IS_OR = intItemNumber;
                         model_ic_is.DELETEFLAG = 0;
                         model_ic_is.IC_TP_IS_DE = strISO_DE;
                         model_ic_is.IC_TP_IS_SC = strIsoFF;
@@ -336,7 +334,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                strResult += ex.Message.ToString();
+                strResult += ex.Message;
             }
             return strResult;
         }
@@ -365,7 +363,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 LK_KS_IS_Service lkKSISService = new LK_KS_IS_Service();
                 SA_SA_IC_Service saSAICService = new SA_SA_IC_Service();
                 // Ordering by IC_IS_OR keeps the log snapshot in point order. It also makes
-                // cont[0] below the lowest-ordered remaining point.
+                // remainList[0] below the lowest-ordered remaining point.
                 OrderBy orderBy = OrderBy.FromString("IC_IS_OR");
                 //找出该隔离片所有的隔离点信息
                 var qxicisModelLIST = lk_ic_isService.GetList(a => a.IC_IS_IC_NO == strIcCo && a.DELETEFLAG == 0 && strIsoCo.Contains(a.IC_IS_PO_NO), null, 10, orderBy);
@@ -398,10 +396,10 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     lk_ic_isService.Delete(qxicisModelLIST);
                     //将删除的隔离点从隔离片所属概括KEY中删除
 
-                    var models = saSAICService.GetOne(o => o.SA_IC_NO_P == strIcCo);
-                    if (models != null)
+                    var saIcModel = saSAICService.GetOne(o => o.SA_IC_NO_P == strIcCo);
+                    if (saIcModel != null)
                     {
-                        string strKey = models.SA_IC_KS;
+                        string strKey = saIcModel.SA_IC_KS;
                         // The keys are cleaned up only when the certificate has a key number. Only
                         // the points that were removed from this certificate are taken out of that
                         // key.
@@ -413,17 +411,17 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 }
 
                 //将片区中剩余的第一条隔离点的顺序号置为1
-                var cont = lk_ic_isService.GetList(a => a.IC_IS_IC_NO == strIcCo && a.DELETEFLAG == 0, null, 10, orderBy);
-                if (cont.Count > 0)
+                var remainList = lk_ic_isService.GetList(a => a.IC_IS_IC_NO == strIcCo && a.DELETEFLAG == 0, null, 10, orderBy);
+                if (remainList.Count > 0)
                 {
                     // Only the first remaining point is given order 1 here. Any renumbering of the
                     // other points happens inside ChangeIC_IS_OR.
-                    ChangeIC_IS_OR("1", cont[0].IC_IS_PO_NO, cont[0].IC_IS_IC_NO, companyId);
+                    ChangeIC_IS_OR("1", remainList[0].IC_IS_PO_NO, remainList[0].IC_IS_IC_NO, companyId);
                 }
             }
             catch (Exception ex)
             {
-                strResult += ex.Message.ToString();
+                strResult += ex.Message;
             }
 
             return strResult;

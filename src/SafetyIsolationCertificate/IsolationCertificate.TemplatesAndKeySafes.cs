@@ -40,9 +40,6 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
         {
             //工作成功的标志
             var strReturn = "";
-            // This is set from the removed row but not used for renumbering here; ChangeIC_IS_OR
-            // handles the order.
-            var strOr = 0;
             try
             {
                 LK_IC_IS_Service objLK_IC_IS_Service = new LK_IC_IS_Service(companyId);
@@ -55,15 +52,12 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 // This reads the live measures of the certificate in IC_IS_OR order. The same
                 // orderBy is used again after the delete, so the first row is the lowest remaining
                 // order.
-                var s3 = objLK_IC_IS_Service.GetList(a => a.IC_IS_IC_NO == strIcCo && a.DELETEFLAG == 0, null, 10, orderBy);
-                if (s3.FirstOrDefault() != null)
+                var lisLkIcIs = objLK_IC_IS_Service.GetList(a => a.IC_IS_IC_NO == strIcCo && a.DELETEFLAG == 0, null, 10, orderBy);
+                if (lisLkIcIs.FirstOrDefault() != null)
                 {
-                    var _lk_ic_is_One = s3.Where(a => a.IC_IS_PO_NO == strIsoCo).FirstOrDefault();
+                    var _lk_ic_is_One = lisLkIcIs.Where(a => a.IC_IS_PO_NO == strIsoCo).FirstOrDefault();
                     if (_lk_ic_is_One != null)
                     {
-                        // The removed row's order is read here. A null order counts as 0.
-                        strOr = _lk_ic_is_One.IC_IS_OR == null ? 0 : int.Parse(_lk_ic_is_One.IC_IS_OR.ToString());
-
                         //日志记录用的副本
                         var lk = new LK_IC_IS();
                         // The copy is taken before Delete so the log call below still has the
@@ -110,10 +104,10 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                             if (strSqCo != "")
                             {
                                 //勘察单隔离措施
-                                var strIs_jc = objLK_KS_IS_Service.GetOne(o => o.KS_IS_KS_NO == strSqCo && o.KS_IS_PO_NO == strIsoCo);
-                                if (strIs_jc != null)
+                                var _lk_ks_is_One = objLK_KS_IS_Service.GetOne(o => o.KS_IS_KS_NO == strSqCo && o.KS_IS_PO_NO == strIsoCo);
+                                if (_lk_ks_is_One != null)
                                 {
-                                    objLK_KS_IS_Service.Delete(strIs_jc, true);
+                                    objLK_KS_IS_Service.Delete(_lk_ks_is_One, true);
                                 }
                             }
                         }
@@ -131,7 +125,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             catch (Exception ex)
             {
                 //工作失败的标志
-                strReturn = strReturn + ex.Message.ToString();
+                strReturn = strReturn + ex.Message;
             }
             return strReturn;
         }
@@ -146,35 +140,35 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
         {
             //工作成功的标志
             var strReturn = "";
-            var strOr = 0;
+            var intOr = 0;
             try
             {
                 LK_IC_TP_IS_Service objLK_IC_TP_IS_Service = new LK_IC_TP_IS_Service();
 
-                var s3 = objLK_IC_TP_IS_Service.GetList(a => a.IC_TP_IS_IC_NO == strIcCo && a.DELETEFLAG == 0);
-                if (s3.FirstOrDefault() != null)
+                var lisIcTpIs = objLK_IC_TP_IS_Service.GetList(a => a.IC_TP_IS_IC_NO == strIcCo && a.DELETEFLAG == 0);
+                if (lisIcTpIs.FirstOrDefault() != null)
                 {
-                    var _lk_ic_is_One = s3.Where(a => a.IC_TP_IS_PO_NO == strIsoCo).FirstOrDefault();
+                    var _lk_ic_is_One = lisIcTpIs.Where(a => a.IC_TP_IS_PO_NO == strIsoCo).FirstOrDefault();
                     if (_lk_ic_is_One != null)
                     {
                         // The deleted row's order is the pivot. Rows above it shift down by one,
                         // so orders 1,2,3,4 with 2 removed become 1,2,3. A null order counts as 0,
                         // so every positive order shifts.
-                        strOr = _lk_ic_is_One.IC_TP_IS_OR == null ? 0 : int.Parse(_lk_ic_is_One.IC_TP_IS_OR.ToString());
+                        intOr = _lk_ic_is_One.IC_TP_IS_OR == null ? 0 : _lk_ic_is_One.IC_TP_IS_OR.Value;
 
                         objLK_IC_TP_IS_Service.Delete(_lk_ic_is_One, true);
 
                         // The list is read again after the delete so the removed row is not
                         // renumbered.
-                        var s4 = objLK_IC_TP_IS_Service.GetList(a => a.IC_TP_IS_IC_NO == strIcCo && a.DELETEFLAG == 0);
-                        if (s4.FirstOrDefault() != null)
+                        var lisIcTpIsLeft = objLK_IC_TP_IS_Service.GetList(a => a.IC_TP_IS_IC_NO == strIcCo && a.DELETEFLAG == 0);
+                        if (lisIcTpIsLeft.FirstOrDefault() != null)
                         {
-                            foreach (var dr in s4)
+                            foreach (var dr in lisIcTpIsLeft)
                             {
                                 // Rows with a null order are read as 0 and never shift.
-                                int _or = dr.IC_TP_IS_OR == null ? 0 : int.Parse(dr.IC_TP_IS_OR.ToString());
+                                int _or = dr.IC_TP_IS_OR == null ? 0 : dr.IC_TP_IS_OR.Value;
                                 //排序
-                                if (strOr < _or)
+                                if (intOr < _or)
                                 {
                                     _or = _or - 1;
                                     dr.IC_TP_IS_OR = _or;
@@ -191,7 +185,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             catch (Exception ex)
             {
                 //工作失败的标志
-                strReturn = strReturn + ex.Message.ToString();
+                strReturn = strReturn + ex.Message;
             }
             return strReturn;
         }
@@ -224,10 +218,10 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         return strServiceCO;
                     // Sub-devices come from LK_EQ_EQ rows whose JX_EQ_NO is the main device,
                     // filtered by company. Rows with an empty EQ_EQ_NO are skipped.
-                    var objEeqeq = eqService.GetList(a => a.JX_EQ_NO == strMainEq && a.COMPANY_ID == strCompanyID);
-                    if (objEeqeq.FirstOrDefault() != null)
+                    var lisSubEq = eqService.GetList(a => a.JX_EQ_NO == strMainEq && a.COMPANY_ID == strCompanyID);
+                    if (lisSubEq.FirstOrDefault() != null)
                     {
-                        foreach (LK_EQ_EQ dRs in objEeqeq)
+                        foreach (LK_EQ_EQ dRs in lisSubEq)
                         {
                             string subEqCo = dRs.EQ_EQ_NO;
                             if (!string.IsNullOrEmpty(subEqCo))
@@ -243,7 +237,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             catch (Exception ex)
             {
                 // The first exception stops any further copying. Rows already added stay in place.
-                return strServiceCO = ex.Message.ToString();
+                return strServiceCO = ex.Message;
             }
             return strServiceCO;
         }
@@ -290,13 +284,13 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 // Measure details for every distinct measure number are fetched in one call
                 // instead of one call per row.
                 string[] strPoCo = objE.Select(a => a.EQ_IS_PO_NO).Distinct().ToArray();
-                var objIsoOne = SA_IS_PO_Service.GetList(strPoCo, strCompanyID);
+                var lisIsoPo = SA_IS_PO_Service.GetList(strPoCo, strCompanyID);
                 for (int i = 0; i < objE.Count(); i++)
                 {
                     string strIsoCo = objE[i].EQ_IS_PO_NO;
                     // The check runs against the list read before the loop. A measure number
                     // repeated in LK_EQ_IS can therefore be added more than once.
-                    bool bFlag = objIc1.FirstOrDefault(a => a.IC_TP_IS_PO_NO == strIsoCo) == null ? true : false;
+                    bool bFlag = objIc1.FirstOrDefault(a => a.IC_TP_IS_PO_NO == strIsoCo) == null;
                     if (bFlag)
                     {
                         var C = new LK_IC_TP_IS();
@@ -307,13 +301,13 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         // This fetches the next order for the template on each add, so new rows
                         // take consecutive orders after the existing ones. 1 is the start value
                         // passed in.
-                        bool c = GetIcTemplate_IsoOrder(strIcTpCo, ref iOr);
+                        GetIcTemplate_IsoOrder(strIcTpCo, ref iOr);
                         C.IC_TP_IS_OR = iOr;
-                        if (objIsoOne != null)
+                        if (lisIsoPo != null)
                         {
                             // The lock point code is taken from the live measure record of this
                             // company. If none matches, IC_TP_IS_SC is left unset.
-                            var objI = objIsoOne.FirstOrDefault(s => (s.IS_PO_NO_P == strIsoCo && s.COMPANY_ID == strCompanyID && s.DELETEFLAG == 0));
+                            var objI = lisIsoPo.FirstOrDefault(s => (s.IS_PO_NO_P == strIsoCo && s.COMPANY_ID == strCompanyID && s.DELETEFLAG == 0));
                             if (objI != null)
                             {
                                 C.IC_TP_IS_SC = objI.IS_PO_CO;
@@ -325,7 +319,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                return strMessage = ex.Message.ToString();
+                return strMessage = ex.Message;
             }
             return strMessage;
         }
@@ -361,26 +355,26 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     // Measure details are fetched once for all distinct measure numbers on the
                     // certificate.
                     string[] strPoCo = objS.Select(a => a.IC_IS_PO_NO).Distinct().ToArray();
-                    var objIsoOne = SA_IS_PO_Service.GetList(strPoCo, strCompanyID);
+                    var lisIsoPo = SA_IS_PO_Service.GetList(strPoCo, strCompanyID);
                     foreach (LK_IC_IS dRs in objS)
                     {
                         string strIsoCo = dRs.IC_IS_PO_NO;
                         string strKyCo = dRs.IC_IS_KY_NO;
                         // A null lock state is read as 0.
-                        int iLk = dRs.IC_IS_LK == null ? 0 : int.Parse(dRs.IC_IS_LK.ToString());
-                        if (objIsoOne != null)
+                        int iLk = dRs.IC_IS_LK == null ? 0 : dRs.IC_IS_LK.Value;
+                        if (lisIsoPo != null)
                         {
-                            var objI = objIsoOne.FirstOrDefault(a => (a.IS_PO_NO_P == strIsoCo && a.COMPANY_ID == strCompanyID && a.DELETEFLAG == 0));
+                            var objI = lisIsoPo.FirstOrDefault(a => (a.IS_PO_NO_P == strIsoCo && a.COMPANY_ID == strCompanyID && a.DELETEFLAG == 0));
                             if (objI != null)
                             {
                                 string strSc = objI.IS_PO_CO;
-                                DateTime strDt = System.DateTime.Now;
+                                DateTime dtNow = System.DateTime.Now;
                                 // A row the sheet already has for this point is revived and updated.
                                 var objK = objKs1.FirstOrDefault(a => a.KS_IS_PO_NO == strIsoCo);
                                 bool bl = objK == null;
                                 if (bl) objK = new LK_KS_IS { KS_IS_KS_NO = strKsCo, KS_IS_PO_NO = strIsoCo };
                                 objK.KS_IS_OR = iKsOr++; objK.KS_IS_KY_NO = strKyCo; objK.KS_IS_SC = strSc; objK.KS_IS_LK = iLk;
-                                objK.DELETEFLAG = 0; objK.SY_IB = strUserID; objK.SY_IS = strDt;
+                                objK.DELETEFLAG = 0; objK.SY_IB = strUserID; objK.SY_IS = dtNow;
                                 if (bl) objKs.Add(objK, true); else objKs.Update(objK, true);
                             }
                         }
@@ -390,7 +384,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             catch (Exception ex)
             {
                 //工作失败的标志
-                strReturn = strReturn + ex.Message.ToString();
+                strReturn = strReturn + ex.Message;
             }
             return strReturn;
         }
@@ -469,7 +463,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             catch (Exception ex)
             {
                 // The localized prefix is followed directly by the exception text.
-                strReturn = GetGlobalResourceObject("SafeyIsolationCertificate.cs", "SIC_AddError") as string+ex.Message.ToString();
+                strReturn = GetGlobalResourceObject("SafeyIsolationCertificate.cs", "SIC_AddError") as string+ex.Message;
                 return strReturn;
             }
             return strReturn;

@@ -44,7 +44,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 if (txtIC_IS_OR != null)
                 {
                     LK_IC_IS dataIS = lk_IC_IS_Service.GetOne(o => o.IC_IS_PO_NO == strIsNO && o.IC_IS_IC_NO == strIC);
-                    OrderBy o1 = OrderBy.FromString("IC_IS_OR");
+                    OrderBy orderBy = OrderBy.FromString("IC_IS_OR");
                     string strIC_IS_OR = string.Empty;
                     if (dataIS != null)
                     {
@@ -59,7 +59,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     // Renumbering goes by the list position i. Example with five rows, moving
                     // order 2 to 4: the row that already held 4 is shifted down to 3, and every
                     // other row takes its position, giving 1 to 5 again.
-                    var list = lk_IC_IS_Service.GetList(o => o.IC_IS_IC_NO == strIC, null, 10, o1);
+                    var list = lk_IC_IS_Service.GetList(o => o.IC_IS_IC_NO == strIC, null, 10, orderBy);
                     int i = 0;
                     foreach (LK_IC_IS dr in list)
                     {
@@ -106,7 +106,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                strErrorMsg = ex.Message.ToString();
+                strErrorMsg = ex.Message;
                 return strErrorMsg;
             }
 
@@ -130,7 +130,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 if (!string.IsNullOrEmpty(strSignNewOrder))
                 {
                     LK_IC_TP_IS dataIS = lk_IC_TP_IS_Service.GetOne(o => o.IC_TP_IS_PO_NO == strIsoCo && o.IC_TP_IS_IC_NO == strIcCo);
-                    OrderBy o1 = OrderBy.FromString("IC_TP_IS_OR");
+                    OrderBy orderBy = OrderBy.FromString("IC_TP_IS_OR");
                     string strIC_TP_IS_OR = string.Empty;
                     if (dataIS != null)
                     {
@@ -140,7 +140,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     dataIS.IC_TP_IS_OR = Convert.ToInt32(strSignNewOrder);
                     lk_IC_TP_IS_Service.Update(dataIS);
 
-                    IList<LK_IC_TP_IS> list = lk_IC_TP_IS_Service.GetList(o => o.IC_TP_IS_IC_NO == strIcCo, null, 10, o1);
+                    IList<LK_IC_TP_IS> list = lk_IC_TP_IS_Service.GetList(o => o.IC_TP_IS_IC_NO == strIcCo, null, 10, orderBy);
 
                     int i = 0;
                     foreach (LK_IC_TP_IS dr in list)
@@ -183,7 +183,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                strErrorMsg = ex.Message.ToString();
+                strErrorMsg = ex.Message;
                 return strErrorMsg;
             }
 
@@ -299,7 +299,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         // Rows without a point number are skipped, not reported.
                         if (!string.IsNullOrEmpty(strIsNO))
                         {
-                            strErrorMsg = SaveISOToICFromSearch(strIcCo, strIsNO, strSC, sign_ep_no, strCompanyID, strDE, strPENO).ToString();
+                            strErrorMsg = SaveISOToICFromSearch(strIcCo, strIsNO, strSC, sign_ep_no, strCompanyID, strDE, strPENO);
                             if (strErrorMsg != "")
                             {
                                 return strErrorMsg;
@@ -310,7 +310,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                strErrorMsg = ex.Message.ToString();
+                strErrorMsg = ex.Message;
                 return strErrorMsg;
             }
             return strErrorMsg;
@@ -344,7 +344,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                         {
                             // The first failing point ends the copy. Points saved before it are
                             // not rolled back.
-                            strErrorMsg = SaveISOToICFromSearch(strIcCo, strIsNO, strSC, strUserID, strCompanyID, strDE, strTL, strPENO).ToString();
+                            strErrorMsg = SaveISOToICFromSearch(strIcCo, strIsNO, strSC, strUserID, strCompanyID, strDE, strTL, strPENO);
                             if (strErrorMsg != "")
                             {
                                 return strErrorMsg;
@@ -355,7 +355,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                strErrorMsg = ex.Message.ToString();
+                strErrorMsg = ex.Message;
                 return strErrorMsg;
             }
             return strErrorMsg;
@@ -391,7 +391,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     {
                         // Each point goes through SaveISOToICFromSearch with its own tag data. The
                         // first error is returned at once.
-                        strErrorMsg = SaveISOToICFromSearch(strIcCo, strIsNO, strSC, strUserID, strCompanyID, strDE, strTL, strPENO).ToString();
+                        strErrorMsg = SaveISOToICFromSearch(strIcCo, strIsNO, strSC, strUserID, strCompanyID, strDE, strTL, strPENO);
                         if (strErrorMsg != "")
                         {
                             return strErrorMsg;
@@ -401,7 +401,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                return strErrorMsg = ex.Message.ToString();
+                return strErrorMsg = ex.Message;
             }
             return strErrorMsg;
         }
@@ -444,9 +444,9 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                                 var eqisolist = eqList.Where(o => o.EQ_IS_EQ_NO == ra_EQ.RA_EQ_EQ_ID).OrderBy(a => a.EQ_IS_ID).ToList();
                                 if (eqisolist != null)
                                 {
-                                    foreach (var aa in eqisolist)
+                                    foreach (var dataEQ_IS in eqisolist)
                                     {
-                                        string strIsNO = aa.EQ_IS_PO_NO;
+                                        string strIsNO = dataEQ_IS.EQ_IS_PO_NO;
                                         // This uses SaveISOToIC, which takes no tag or description
                                         // data, and the logged-in user.
                                         strErrorMsg = SaveISOToIC(strIcCo, strIsNO, BrateRex.Qx.Extensions.LoginInfo.UserId, strCompanyID);
@@ -463,7 +463,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                strErrorMsg = ex.Message.ToString();
+                strErrorMsg = ex.Message;
                 return strErrorMsg;
             }
             return strErrorMsg;
@@ -485,7 +485,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             {
                 SA_IS_PO dataIsoPO = sa_IS_PO_Service.GetOne(strIsoCo, strCompanyID);
                 if (dataIsoPO != null)
-                    intCheck = dataIsoPO.IS_PO_CO_CK == null ? intCheck : int.Parse(dataIsoPO.IS_PO_CO_CK.ToString());
+                    intCheck = dataIsoPO.IS_PO_CO_CK == null ? intCheck : dataIsoPO.IS_PO_CO_CK.Value;
                 if (intCheck == 1)
                     return blnResult = true;
                 else
@@ -515,7 +515,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                 SA_IS_PO dataIsoPO = sa_IS_PO_Service.GetOne(strIsoCo, strCompanyID);
                 if (dataIsoPO != null)
                 {
-                    intCheck = dataIsoPO.IS_PO_ST_CK == null ? 0 : int.Parse(dataIsoPO.IS_PO_ST_CK.ToString());
+                    intCheck = dataIsoPO.IS_PO_ST_CK == null ? 0 : dataIsoPO.IS_PO_ST_CK.Value;
                 }
                 if (intCheck == 1)
                     blnResult = true;
@@ -541,8 +541,8 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             LK_IC_IS_Service lk_IC_IS_Service = new LK_IC_IS_Service(strCompanyID);
             strRemain = string.Empty;
             bool blnCheck = false;
-            bool blnCanSave = false;
-            blnCanSave = CheckISO_CO_CK(strIcCo, strIsoCo, strIsoSc, out strErrorMsg, strCompanyID);
+            bool blnConflict = false;
+            blnConflict = CheckISO_CO_CK(strIcCo, strIsoCo, strIsoSc, out strErrorMsg, strCompanyID);
             if (!string.IsNullOrEmpty(strErrorMsg))
             {
                 return strErrorMsg;
@@ -560,7 +560,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     // On a conflict the point is flagged with IS_PO_CO_CF = 1. If the point
                     // requires a conflict check, the change is refused and strRemain explains why.
                     // Otherwise the change goes ahead with a warning in strRemain.
-                    if (blnCanSave)
+                    if (blnConflict)
                     {
                         dataIsoPO.IS_PO_CO_CF = 1;
                         bool blnNeedCheck = false;

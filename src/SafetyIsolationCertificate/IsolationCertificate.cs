@@ -251,7 +251,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception ex)
             {
-                strRes = (this.GetGlobalResourceObject("SafeyIsolationCertificate.cs", "SIC_Error") as string) + ex.Message.ToString();
+                strRes = (this.GetGlobalResourceObject("SafeyIsolationCertificate.cs", "SIC_Error") as string) + ex.Message;
             }
             finally
             {
@@ -327,7 +327,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception Er)
             {
-                result += Er.Message.ToString();
+                result += Er.Message;
             }
 
             return result;
@@ -355,7 +355,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
                     // A certificate with no live rows, or whose orders are all null, starts from
                     // 0. For example, orders 1, 2 and 5 give a starting value of 5, so the first
                     // new point gets 6.
-                    orderNo = int.Parse((sorted.Max(a => a.IC_IS_OR).HasValue ? sorted.Max(a => a.IC_IS_OR).ToString() : "0"));
+                    orderNo = sorted.Max(a => a.IC_IS_OR) ?? 0;
                 }
 
                 foreach (var item in ICListTemp)
@@ -408,7 +408,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception Er)
             {
-                result += Er.Message.ToString();
+                result += Er.Message;
             }
 
             return result;
@@ -457,7 +457,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             }
             catch (Exception Er)
             {
-                result += Er.Message.ToString();
+                result += Er.Message;
             }
 
             return result;
@@ -476,7 +476,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo.SafetyIsolationCertificate
             int maxOrder = 0;
             if (sorted.FirstOrDefault() != null)
             {
-                maxOrder = int.Parse((sorted.Max(p => p.IC_IS_OR).HasValue ? sorted.Max(p => p.IC_IS_OR).ToString() : "0"));
+                maxOrder = sorted.Max(p => p.IC_IS_OR) ?? 0;
             }
             iMaxOrder = maxOrder + 1;
             return true;
