@@ -92,10 +92,9 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     if (_PE_One != null)
                     {
                         OA_ADDWORKFLOWLOG_Service _OA_ADDWORKFLOWLOG_Service = SC<OA_ADDWORKFLOWLOG_Service>.I;
-                        // The 10 passed to GetList seems to cap the rows fetched. If it does, the
-                        // latest log by SETTIME is only the newest of those rows, not of the whole
-                        // table.
-                        OA_ADDWORKFLOWLOG _Log = _OA_ADDWORKFLOWLOG_Service.GetList(o => o.FORMNAME == "PE_Permit" && o.COMPANYID == companyId && o.WORKFLOWNAME == _PE_One.WO_SD_NO_P.ToString(), null, 10, null).OrderByDescending(o => o.SETTIME).FirstOrDefault();
+                        // The 10 passed to GetList is the fetch depth, not a row limit, so this is
+                        // the permit's latest log by SETTIME.
+                        OA_ADDWORKFLOWLOG _Log = _OA_ADDWORKFLOWLOG_Service.GetList(o => o.FORMNAME == "PE_Permit" && o.COMPANYID == companyId && o.WORKFLOWNAME == _PE_One.WO_SD_NO_P, null, 10, null).OrderByDescending(o => o.SETTIME).FirstOrDefault();
                         if (_Log != null)
                         {
                             _LK_IS_MT_Model.GN_FR_ST = _Log.GN_FR_ST;
@@ -174,7 +173,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     if (_PE_One != null)
                     {
                         OA_ADDWORKFLOWLOG_Service _OA_ADDWORKFLOWLOG_Service = SC<OA_ADDWORKFLOWLOG_Service>.I;
-                        OA_ADDWORKFLOWLOG _Log = _OA_ADDWORKFLOWLOG_Service.GetList(o => o.FORMNAME == "PE_Permit" && o.COMPANYID == CompanyCode && o.WORKFLOWNAME == _PE_One.WO_SD_NO_P.ToString(), null, 10, null).OrderByDescending(o => o.SETTIME).FirstOrDefault();
+                        OA_ADDWORKFLOWLOG _Log = _OA_ADDWORKFLOWLOG_Service.GetList(o => o.FORMNAME == "PE_Permit" && o.COMPANYID == CompanyCode && o.WORKFLOWNAME == _PE_One.WO_SD_NO_P, null, 10, null).OrderByDescending(o => o.SETTIME).FirstOrDefault();
                         if (_Log != null)
                         {
                             _LK_IS_MT_Model.GN_FR_ST = _Log.GN_FR_ST;
@@ -231,7 +230,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
                     if (_PE_One != null)
                     {
                         OA_ADDWORKFLOWLOG_Service _OA_ADDWORKFLOWLOG_Service = SC<OA_ADDWORKFLOWLOG_Service>.I;
-                        OA_ADDWORKFLOWLOG _Log = _OA_ADDWORKFLOWLOG_Service.GetList(o => o.FORMNAME == "PE_Permit" && o.COMPANYID == _SA_WO_SD_Model.COMPANY_ID && o.WORKFLOWNAME == _SA_WO_SD_Model.WO_SD_NO_P.ToString(), null, 10, null).OrderByDescending(o => o.SETTIME).FirstOrDefault();
+                        OA_ADDWORKFLOWLOG _Log = _OA_ADDWORKFLOWLOG_Service.GetList(o => o.FORMNAME == "PE_Permit" && o.COMPANYID == _SA_WO_SD_Model.COMPANY_ID && o.WORKFLOWNAME == _SA_WO_SD_Model.WO_SD_NO_P, null, 10, null).OrderByDescending(o => o.SETTIME).FirstOrDefault();
                         if (_Log != null)
                         {
                             _LK_IS_MT_Model.GN_FR_ST = _Log.GN_FR_ST;

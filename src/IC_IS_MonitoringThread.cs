@@ -53,7 +53,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
             _LK_IC_IS_List.Add(model);
             // Wraps the single link in a one-element list so both overloads share the same worker
             // and lock.
-            thread.Start(new MonitoringThreadEntity() { LK_IC_IS_List = _LK_IC_IS_List.ToList(), UP_DateTime = UP_DateTime, UP_User_Code = UP_User_Code, MonitoringType = MonitoringType, CompanyCode = CompanyCode, SA_IC_ST = SA_IC_ST });
+            thread.Start(new MonitoringThreadEntity() { LK_IC_IS_List = _LK_IC_IS_List, UP_DateTime = UP_DateTime, UP_User_Code = UP_User_Code, MonitoringType = MonitoringType, CompanyCode = CompanyCode, SA_IC_ST = SA_IC_ST });
         }
 
 
@@ -62,7 +62,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         /// Shared lock that makes all monitoring threads in the process run one at a time, so their
         /// history writes never overlap.
         /// </summary>
-        static object obj = new object();
+        static object objLock = new object();
         /// <summary>
         /// 安措监控线程实体
         /// </summary>
@@ -85,7 +85,7 @@ namespace BrateRex.Qx.IsoCert.HelperInfo
         {
             // Threads queue on this lock, so a large batch delays every later batch. The order in
             // which waiting threads get the lock is not guaranteed.
-            lock (obj)
+            lock (objLock)
             {
                 try
                 {

@@ -73,7 +73,6 @@ namespace BrateRex.Qx.IsoCert.Tests
         private SA_LK_BO BoxOf(string no) { return new SA_LK_BO_Service().GetOne(o => o.LK_BO_NO_P == no && o.COMPANY_ID == Co); }
         private int LogCount() { return new DX_USE_LOG_Service().GetCount(o => o.COMPANY_ID == Co); }
 
-        // Job 15
         [Fact]
         public void StepChecks_PassForACompleteCertificate_UntilAPermitIsUnfinished()
         {
@@ -351,7 +350,6 @@ namespace BrateRex.Qx.IsoCert.Tests
             Assert.Equal("序号1，隔离点【" + No("PO") + "】的钥匙【" + ky + "】已被隔离证【" + live + "】使用！", W.ChekcICIS_KY(ic, Co));
         }
 
-        // Job 16
         [Fact]
         public void StepUpdates_TakeTheKeySafe_RecordEquipmentState_AndGiveTheSafeBack()
         {
@@ -554,7 +552,6 @@ namespace BrateRex.Qx.IsoCert.Tests
             Assert.Equal("first", IcOf(ic).SA_IC_IS_ID);
         }
 
-        // Job 17
         private string GroundWire(string ic, string eqAddr, int? eqSt)
         {
             string t = ItType(2), eq = No("EQ");

@@ -266,7 +266,7 @@ using System.Data.Common;
             {
                 // Errors come back as text; an empty string means success, including the case
                 // where no point or equipment was found.
-                strInfo = s.Message.ToString();
+                strInfo = s.Message;
             }
             return strInfo;
         }
@@ -290,7 +290,7 @@ using System.Data.Common;
             }
             catch (Exception s)
             {
-                strInfo = s.Message.ToString();
+                strInfo = s.Message;
                 return 2;
             }
         }
@@ -313,7 +313,7 @@ using System.Data.Common;
             }
             catch (Exception s)
             {
-                strInfo = s.Message.ToString();
+                strInfo = s.Message;
                 return 2;
             }
         }
@@ -328,9 +328,7 @@ using System.Data.Common;
             // Both usage checks must pass before the row is flagged; a failure in either check
             // returns false with that check's message, and a link in either table blocks the
             // delete with a resource message instead.
-            int iC = 2;
-
-            iC = IsoPointIsInEquipment(strIsoPointNo, ref strInfo);
+            int iC = IsoPointIsInEquipment(strIsoPointNo, ref strInfo);
             if (iC == 2) return false;
             else if (iC == 1)
             {
@@ -365,7 +363,7 @@ using System.Data.Common;
             }
             catch (Exception s)
             {
-                strInfo = s.Message.ToString();
+                strInfo = s.Message;
                 return false;
             }
 
@@ -399,7 +397,7 @@ using System.Data.Common;
             }
             catch (Exception e)
             {
-                strInfo = e.Message.ToString();
+                strInfo = e.Message;
                 return false;
             }
 
